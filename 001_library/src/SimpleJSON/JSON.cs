@@ -1,0 +1,15 @@
+using UnityEngine;
+#if UNITY_FLASH
+using flash.utils;
+#endif
+
+namespace SimpleJSON
+{
+	public static class JSON
+	{
+		public static JSONNode Parse(string aJSON)
+		{
+			return JSONNode.Parse(aJSON);
+		}
+	}
+}
