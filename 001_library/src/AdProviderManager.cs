@@ -3,7 +3,6 @@ using UnityEngine;
 using library.game;
 using library.data;
 using library.sys;
-using library.track;
 
 public class AdProviderManager : MonoBehaviour 
 {

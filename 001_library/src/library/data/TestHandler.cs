@@ -5,7 +5,6 @@ using System.Globalization;
 using UnityEngine;
 
 using library.sys;
-using library.track;
 
 namespace library.data
 {

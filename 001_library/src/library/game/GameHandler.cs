@@ -3,10 +3,8 @@ using System;
 using UnityEngine;
 
 using library.render;
-using library.render.text;
 using library.sys;
 using library.util;
-using library.track;
 
 namespace library.game
 {

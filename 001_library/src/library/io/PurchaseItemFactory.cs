@@ -1,9 +1,7 @@
 using UnityEngine;
 
 using library.sys;
-using library.ui;
 using library.data;
-using library.exchange;
 
 namespace library.io {
 public class PurchaseItemFactory{

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Facebook.Unity;
-using Facebook.MiniJSON;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -132,30 +132,30 @@ namespace library.social {
         /// field_en_group, field_group, field_en, then field. The language is fixed to "en". With
         /// field "title" and group "B", "title_en_B" is tried first.
         /// </summary>
-        private Dictionary<string, object> getObjectField(Dictionary<string, object> rawData, string field, string group) {
+        private object getObjectField(Dictionary<string, object> rawData, string field, string group) {
             string lc = "en";
-            Dictionary<string, object> value = new Dictionary<string, object>();
+            object value = null;
             string fieldKey;
             if(group != null) {
                 fieldKey = field + '_' + lc + '_' + group;
-                value = (Dictionary<string, object>)rawData[fieldKey];
+                rawData.TryGetValue(fieldKey, out value);
 
                 if(value == null) {
                     fieldKey = field + '_' + group;
                 }
                 // Reassigns even when the first lookup succeeded, since fieldKey is only changed
                 // on a miss.
-                value = (Dictionary<string, object>)rawData[fieldKey];
+                rawData.TryGetValue(fieldKey, out value);
             }
 
             if(value == null) {
                 fieldKey = field + '_' + lc;
-                value = (Dictionary<string, object>)rawData[fieldKey];
+                rawData.TryGetValue(fieldKey, out value);
 
                 if(value == null) {
                     fieldKey = field;
                 }
-                value = (Dictionary<string, object>)rawData[fieldKey];
+                rawData.TryGetValue(fieldKey, out value);
             }
 
             return value;

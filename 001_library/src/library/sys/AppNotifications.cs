@@ -1,5 +1,5 @@
 using UnityEngine;
-using library.util.PDTime;
+using static library.util.PDTime;
 using System.Collections.Generic;
 
 namespace library.sys {

@@ -7,7 +7,6 @@ namespace bubbleraider.level
 	using library.social;
 	using library.render;
 	using UnityEngine;
-	using bubbleraider.data;
 
 
 	public class GameDisplayContainer
