@@ -19,7 +19,9 @@ namespace DG.Tweening
         internal Func<bool> targetAlive;
         internal TweenCallback onComplete;
 
-        public bool IsComplete { get; internal set; }
+        internal bool complete;
+
+        public bool IsComplete() { return complete; }
 
         /// <summary>Returns false once the tween is finished.</summary>
         internal bool Step(float dt)
@@ -31,7 +33,7 @@ namespace DG.Tweening
             float t = duration <= 0f ? 1f : Mathf.Clamp01(elapsed / duration);
             setter(start + (end - start) * t);
             if (t < 1f) return true;
-            IsComplete = true;
+            complete = true;
             if (onComplete != null) onComplete();
             return false;
         }

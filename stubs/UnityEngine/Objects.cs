@@ -67,10 +67,13 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            foreach (GameObject go in World.Live())
-                foreach (Component c in go.components)
-                    if (c is T t) return t;
-            return null;
+            return FindObjectsOfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>Components of the type on active objects of the scene.</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            return World.Live().Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>()).ToArray();
         }
     }
 
