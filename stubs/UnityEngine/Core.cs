@@ -132,7 +132,10 @@ namespace UnityEngine
         /// <summary>The game is built for Android, so the player reports that platform.</summary>
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
-        public static string persistentDataPath { get { return EngineHost.PersistentDataPath; } }
+        public static string persistentDataPath
+        {
+            get { Directory.CreateDirectory(EngineHost.PersistentDataPath); return EngineHost.PersistentDataPath; }
+        }
 
         public static NetworkReachability internetReachability
         {

@@ -24,7 +24,7 @@ namespace UnityEngine
         public static readonly List<string> ResourcesFolders = new List<string>();
 
         /// <summary>Application.persistentDataPath; one temporary folder for this process unless set.</summary>
-        public static string PersistentDataPath = NewTempFolder("persistent");
+        public static string PersistentDataPath = TempPath("persistent");
 
         /// <summary>The folder PlayerPrefs keeps its file in; setting it drops the values read so far.</summary>
         public static string PrefsFolder
@@ -41,12 +41,17 @@ namespace UnityEngine
 
         static EngineHost()
         {
-            prefsFolder = NewTempFolder("prefs");
+            prefsFolder = TempPath("prefs");
+        }
+
+        private static string TempPath(string purpose)
+        {
+            return Path.Combine(Path.GetTempPath(), "unity-standin-" + purpose + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
         }
 
         public static string NewTempFolder(string purpose)
         {
-            string path = Path.Combine(Path.GetTempPath(), "unity-standin-" + purpose + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            string path = TempPath(purpose);
             Directory.CreateDirectory(path);
             return path;
         }
