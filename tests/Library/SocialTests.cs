@@ -184,6 +184,7 @@ public class SocialTests : EngineTest
         Assert.Equal(1.25f, friend.getUSDExchangeRate(), 4);
         Assert.Equal(0.125f, friend.getCreditsExchangeRate(), 4);
         Assert.Equal(1f, LoadFriend("{\"name\":\"A\"}").getUSDExchangeRate());
+        Assert.Equal(0.5f, LoadFriend("{\"userData\":{\"currency\":\"EUR\",\"currency_exchange\":\"20\"}}").getUSDExchangeRate());
 
         TrackingStore.load(new Dictionary<string, object> { { "level", 30 } });
         Friend me = LoadFriend("{\"tracking\":{\"level\":2}}", true);
@@ -381,6 +382,12 @@ public class SocialTests : EngineTest
         Assert.Equal(6, older.getObjectQuantity());
         Assert.Null(older.getTestGroup());
         Assert.Equal("", older.getMessage());
+
+        RequestItem oldLayout = new RequestItem();
+        oldLayout.parseRequestResponse(new Dictionary<string, object> { { "id", "3" },
+            { "data", Convert.ToBase64String(new byte[] { 1, 0, 0, 0, 5, 0, 0, 0, 6 }) } });
+        Assert.Equal(RequestItem.TYPE_GIFT, oldLayout.getType());
+        Assert.Equal(6, oldLayout.getObjectQuantity());
 
         RequestItem junk = new RequestItem();
         junk.parseRequestResponse(new Dictionary<string, object> { { "id", "2" }, { "data", "AAAA" } });

@@ -100,6 +100,7 @@ public class UtilTests : EngineTest
     public void NumberAndLocaleTexts()
     {
         Assert.Equal("1234.50", TextUtils.formatNumber(1234.5));
+        Assert.Equal("7.00", TextUtils.formatNumber(7));
         Assert.Equal("1.23", TextUtils.formatNumber(1.239));
         Assert.Equal("-2.500", TextUtils.formatNumber(-2.5, 3));
         Assert.Equal("2", TextUtils.formatNumber(2.75, 0));

@@ -243,7 +243,7 @@ namespace library.render {
 			int decMarker = str.LastIndexOf(".");
 			if(decMarker == -1) {
 				str += ".";
-				for(; places > 0; places--) {//fills in 2 characters 
+				for(int i = places; i > 0; i--) {//fills in 2 characters 
 					str += "0";
 				}
 			}

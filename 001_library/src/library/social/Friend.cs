@@ -335,8 +335,8 @@ namespace library.social{
 			
 			string rate = null;
 			float normalization;
-			if (getDataValue("usd_exchange") == null) {
-				if (getDataValue("currency_exchange") == null)
+			if (string.IsNullOrEmpty(getDataValue("usd_exchange"))) {
+				if (string.IsNullOrEmpty(getDataValue("currency_exchange")))
 					return 1;
 				rate = getDataValue("currency_exchange");
 				normalization = 10.0f / float.Parse(rate);

@@ -169,6 +169,7 @@ namespace library.social {
             } else {
                 Debug.LogWarning("unrecognized data format, attempting to decode!");
                 try {
+                    ms.Position = 0;
                     type = er.ReadByte();
                     objId = er.ReadInt32();
                     objQuant = er.ReadInt32();
