@@ -125,16 +125,21 @@ namespace library.sys {
 			return sprite;
 		}
 
-		public void loadBundleAudioClip(AssetBundle bundle) {
-			foreach (AudioClip clip in bundle.LoadAllAssets<AudioClip>()) {
-				audioClips[clip.name] = clip;
+		/// <summary>
+		/// Keeps each of the bundle's assets of that kind under its name.
+		/// </summary>
+		private static void keep<T>(AssetBundle bundle, Dictionary<string, T> store) where T : UnityEngine.Object {
+			foreach (T asset in bundle.LoadAllAssets<T>()) {
+				store[asset.name] = asset;
 			}
 		}
 
+		public void loadBundleAudioClip(AssetBundle bundle) {
+			keep(bundle, audioClips);
+		}
+
 		public void loadBundleParticles(AssetBundle bundle) {
-			foreach (GameObject particle in bundle.LoadAllAssets<GameObject>()) {
-				particles[particle.name] = particle;
-			}
+			keep(bundle, particles);
 		}
 
 		public void loadBundleSpriteSheet(AssetBundle bundle) {
@@ -147,15 +152,11 @@ namespace library.sys {
 		}
 
 		public void loadBundlePrefabs(AssetBundle bundle) {
-			foreach (GameObject prefab in bundle.LoadAllAssets<GameObject>()) {
-				prefabs[prefab.name] = prefab;
-			}
+			keep(bundle, prefabs);
 		}
 
 		public void loadBundleSpineAssets(AssetBundle bundle) {
-			foreach (ScriptableObject asset in bundle.LoadAllAssets<ScriptableObject>()) {
-				spineAssets[asset.name] = asset;
-			}
+			keep(bundle, spineAssets);
 		}
 
 		public void registerBundle(AssetBundle bundle, string name) {
