@@ -172,9 +172,9 @@ namespace UnityEngine
             if (destroyed) return;
             foreach (Transform child in transform.children.ToList()) child.gameObject.DestroyNow();
             foreach (Component c in components.ToList()) c.DestroyNow();
-            if (transform.parent != null) transform.parent.children.Remove(transform);
+            if (transform.parent != null) transform.parent.children.RemoveAll(c => ReferenceEquals(c, transform));
             destroyed = true;
-            World.objects.Remove(this);
+            World.objects.RemoveAll(o => ReferenceEquals(o, this));
         }
 
         /// <summary>Copies this object, its components and children; the copy lives in the scene.</summary>
@@ -291,7 +291,7 @@ namespace UnityEngine
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             Vector3 pos = position, scale = lossyScale, angles = eulerAngles;
-            if (parent_ != null) parent_.children.Remove(this);
+            if (parent_ != null) parent_.children.RemoveAll(c => ReferenceEquals(c, this));
             parent_ = newParent;
             if (newParent != null) newParent.children.Add(this);
             if (worldPositionStays)
