@@ -224,7 +224,7 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             destroyed = true;
-            if (gameObject != null && !(this is Transform)) gameObject.components.Remove(this);
+            if (gameObject != null && !(this is Transform)) gameObject.components.RemoveAll(c => ReferenceEquals(c, this));
         }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
