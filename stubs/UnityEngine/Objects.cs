@@ -245,7 +245,14 @@ namespace UnityEngine
 
         public Vector3 localPosition = Vector3.zero;
         public Vector3 localScale = Vector3.one;
-        public Vector3 localEulerAngles = Vector3.zero;
+        private Vector3 localEuler = Vector3.zero;
+
+        /// <summary>Read back within 0..360 as the engine does, so a turn to -75 reads 285.</summary>
+        public Vector3 localEulerAngles
+        {
+            get { return localEuler; }
+            set { localEuler = new Vector3((value.x % 360 + 360) % 360, (value.y % 360 + 360) % 360, (value.z % 360 + 360) % 360); }
+        }
 
         public Transform parent
         {
