@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using bubbleraider;
+
+public class TimerTests : EngineTest
+{
+    [Fact]
+    public void G13_server_time_after_setTimeData_and_setOnline_local_time_otherwise()
+    {
+        Timer timer = new Timer();
+        int local = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        Assert.InRange(timer.getTime(), local - 1, local + 1);
+
+        timer.setTimeData(new Dictionary<string, object> { { "now", 1000L } });
+        Assert.InRange(timer.getTime(), local - 1, local + 1);
+        timer.setOnline(true);
+        Assert.InRange(timer.getTime(), 1000, 1000 + (int)Time.realtimeSinceStartup + 1);
+        timer.setOnline(false);
+        Assert.InRange(timer.getTime(), local - 1, local + 1);
+    }
+}
