@@ -58,7 +58,6 @@ public class AimTests : EngineTest
     {
         GameWorld world = GameScene.Build();
         EngineHost.RunFrames(2);
-        Cannon cannon = GameObject.Find("Gun").GetComponent<Cannon>();
         Ball loaded = GameScene.BallAt(GameScene.Gun);
 
         // Below the gun the aim holds at 15 (left) or 165 (right) degrees.
@@ -73,29 +72,27 @@ public class AimTests : EngineTest
 
         // Keys and stick turn the barrel at most 80 degrees either side of straight up.
         EngineHost.SetKey(KeyCode.A, true);
-        for (int i = 0; i < 150; i++) { EngineHost.Step(); cannon.keyboardControls(); }
+        EngineHost.RunFrames(150);
         Assert.InRange(GameScene.Barrel, 77f, 80f);
         EngineHost.SetKey(KeyCode.A, false);
         EngineHost.SetKey(KeyCode.RightArrow, true);
-        for (int i = 0; i < 150; i++) { EngineHost.Step(); cannon.keyboardControls(); }
+        EngineHost.RunFrames(150);
         Assert.InRange(GameScene.Barrel, 280f, 283f);
         EngineHost.SetKey(KeyCode.RightArrow, false);
         EngineHost.SetAxis("Horizontal", 1);
-        for (int i = 0; i < 90; i++) { EngineHost.Step(); cannon.psvitaControls(); }
+        EngineHost.RunFrames(90);
         Assert.InRange(GameScene.Barrel, 75f, 80f);
         EngineHost.SetAxis("Horizontal", 0);
 
         loaded = GameScene.BallAt(GameScene.Gun);
         EngineHost.SetKey(KeyCode.M, true);
         EngineHost.Step();
-        cannon.keyboardControls();
         EngineHost.SetKey(KeyCode.M, false);
         Assert.Equal(Ball.BallState.MOVING, loaded.state);
         Assert.True(EngineHost.RunUntil(() => world.gameplayState == State.AIMING && GameScene.BallAt(GameScene.Gun) != null));
         loaded = GameScene.BallAt(GameScene.Gun);
         EngineHost.SetButton("Fire1", true);
         EngineHost.Step();
-        cannon.psvitaControls();
         Assert.Equal(Ball.BallState.MOVING, loaded.state);
     }
 

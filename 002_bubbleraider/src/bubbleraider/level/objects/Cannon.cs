@@ -54,6 +54,8 @@ namespace bubbleraider.level.objects
 				return;
 			OnTouch();
 			OnTouchUp();
+			keyboardControls();
+			psvitaControls();
 		}
 		
 		/// <summary>
