@@ -94,19 +94,11 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
 
-        public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
 
         public static void SetInt(string key, int value) { Values[key] = value; }
 
-        public static void SetFloat(string key, float value) { Values[key] = value; }
-
         public static void SetString(string key, string value) { Values[key] = value; }
-
-        public static void DeleteKey(string key) { Values.Remove(key); }
-
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
@@ -143,8 +135,6 @@ namespace UnityEngine
         }
 
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-
-        public static bool isEditor { get { return false; } }
 
         /// <summary>No web page hosts this build, so the call is written to the log.</summary>
         public static void ExternalCall(string functionName, params object[] args)
@@ -273,22 +263,13 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 
-        public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !keysBefore.Contains(key); }
-
-        public static bool GetKeyUp(KeyCode key) { return !keys.Contains(key) && keysBefore.Contains(key); }
-
         public static bool GetButton(string name) { return buttons.Contains(name); }
-
-        public static bool GetButtonDown(string name) { return buttons.Contains(name) && !buttonsBefore.Contains(name); }
 
         public static float GetAxis(string name) { return axes.TryGetValue(name, out float v) ? v : 0f; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
 
     public class UnityException : Exception
     {

@@ -64,8 +64,6 @@ namespace UnityEngine
             return one == null ? new Object[0] : new[] { one };
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).OfType<T>().ToArray(); }
-
         internal static void Clear() { loaded.Clear(); }
 
         private static string FindFile(string path)
@@ -121,7 +119,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets { get; internal set; }
     }
 
     public class AssetBundleManifest : Object
@@ -186,19 +183,14 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object { return LoadAssetWithSubAssets<T>(name).FirstOrDefault(); }
 
-        public Object LoadAsset(string name, Type type) { return Build(name).FirstOrDefault(type.IsInstanceOfType); }
-
         public T[] LoadAssetWithSubAssets<T>(string name) where T : Object { return Build(name).OfType<T>().ToArray(); }
 
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
         {
-            T[] all = LoadAssetWithSubAssets<T>(name);
-            return new AssetBundleRequest { asset = all.FirstOrDefault(), allAssets = all };
+            return new AssetBundleRequest { asset = LoadAsset<T>(name) };
         }
 
         public T[] LoadAllAssets<T>() where T : Object { return specs.Keys.SelectMany(n => Build(n).OfType<T>()).ToArray(); }
-
-        public Object[] LoadAllAssets(Type type) { return specs.Keys.SelectMany(n => Build(n).Where(type.IsInstanceOfType)).ToArray(); }
 
         /// <summary>With true, the objects already loaded from the bundle are destroyed as well.</summary>
         public void Unload(bool unloadAllLoadedObjects)

@@ -44,8 +44,6 @@ namespace UnityEngine
             else obj.DestroyNow();
         }
 
-        public static void DestroyImmediate(Object obj) { Destroy(obj); }
-
         internal virtual void DestroyNow() { destroyed = true; }
 
         public static void DontDestroyOnLoad(Object target)
@@ -262,10 +260,6 @@ namespace UnityEngine
 
         public Transform root { get { return parent_ == null ? this : parent_.root; } }
 
-        public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index) { return children[index]; }
-
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
         public Vector3 lossyScale
@@ -284,8 +278,6 @@ namespace UnityEngine
             get { return parent_ == null ? localEulerAngles : parent_.eulerAngles + localEulerAngles; }
             set { localEulerAngles = parent_ == null ? value : value - parent_.eulerAngles; }
         }
-
-        public Quaternion rotation { get { return Quaternion.Euler(eulerAngles); } }
 
         private static Vector3 Divide(Vector3 a, Vector3 b)
         {
@@ -312,8 +304,6 @@ namespace UnityEngine
         public Transform Find(string n) { return children.FirstOrDefault(c => c.name == n); }
 
         public Transform FindChild(string n) { return Find(n); }
-
-        public void Translate(Vector3 delta) { position = position + delta; }
 
         internal override Component CloneFor(GameObject owner) { throw new InvalidOperationException(); }
     }
@@ -350,18 +340,6 @@ namespace UnityEngine
             run.Advance();
             return run.handle;
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            World.coroutines.RemoveAll(r => r.handle == routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            World.coroutines.RemoveAll(r => r.owner == this);
-        }
-
-        public static void print(object message) { Debug.Log(message); }
 
         internal override Component CloneFor(GameObject owner)
         {

@@ -111,11 +111,6 @@ namespace UnityEngine
                 }
             return hits.OrderBy(h => h.fraction).ToArray();
         }
-
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers)
-        {
-            return LinecastAll(start, end, layerMask).FirstOrDefault();
-        }
     }
 
     public class AudioClip : Object
@@ -166,8 +161,6 @@ namespace UnityEngine
             public GameObject currentSelectedGameObject { get; private set; }
 
             private void Awake() { current = this; }
-
-            public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
 
             public bool IsPointerOverGameObject() { return false; }
         }

@@ -36,8 +36,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) { return Inside(x, y) ? pixels[y * width + x] : Color.clear; }
 
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-
         /// <summary>Row by row from the bottom; pixels outside the texture read as clear.</summary>
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
@@ -46,8 +44,6 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++) block[j * blockWidth + i] = GetPixel(x + i, y + j);
             return block;
         }
-
-        public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
 
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
@@ -175,7 +171,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh mesh;
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     namespace Rendering
