@@ -267,10 +267,29 @@ namespace UnityEngine
             get { return parent_ == null ? localScale : Vector3.Scale(parent_.lossyScale, localScale); }
         }
 
+        /// <summary>Turns with the parents' z rotations, as the engine does.</summary>
         public Vector3 position
         {
-            get { return parent_ == null ? localPosition : parent_.position + Vector3.Scale(parent_.lossyScale, localPosition); }
-            set { localPosition = parent_ == null ? value : Divide(value - parent_.position, parent_.lossyScale); }
+            get { return parent_ == null ? localPosition : parent_.ToWorld(localPosition); }
+            set { localPosition = parent_ == null ? value : parent_.ToLocal(value); }
+        }
+
+        private Vector3 ToWorld(Vector3 p)
+        {
+            Vector3 inParent = localPosition + TurnZ(Vector3.Scale(localScale, p), localEuler.z);
+            return parent_ == null ? inParent : parent_.ToWorld(inParent);
+        }
+
+        private Vector3 ToLocal(Vector3 world)
+        {
+            Vector3 inParent = parent_ == null ? world : parent_.ToLocal(world);
+            return Divide(TurnZ(inParent - localPosition, -localEuler.z), localScale);
+        }
+
+        private static Vector3 TurnZ(Vector3 v, float degrees)
+        {
+            float r = degrees * Mathf.Deg2Rad, cos = Mathf.Cos(r), sin = Mathf.Sin(r);
+            return new Vector3(v.x * cos - v.y * sin, v.x * sin + v.y * cos, v.z);
         }
 
         public Vector3 eulerAngles
