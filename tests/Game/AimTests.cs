@@ -70,30 +70,35 @@ public class AimTests : EngineTest
         Assert.Equal(Mathf.Sin(75 * Mathf.Deg2Rad), loaded.dx, 3);
         Assert.True(EngineHost.RunUntil(() => world.gameplayState == State.AIMING && GameScene.BallAt(GameScene.Gun) != null));
 
-        // Keys and stick turn the barrel at most 80 degrees either side of straight up.
+        // Keys and stick turn the barrel at most 80 degrees either side of straight up; M and CROSS fire where it points.
         EngineHost.SetKey(KeyCode.A, true);
-        EngineHost.RunFrames(150);
-        Assert.InRange(GameScene.Barrel, 77f, 80f);
+        EngineHost.RunFrames(30);
+        Assert.Equal(325f, GameScene.Barrel, 1);
         EngineHost.SetKey(KeyCode.A, false);
-        EngineHost.SetKey(KeyCode.RightArrow, true);
-        EngineHost.RunFrames(150);
-        Assert.InRange(GameScene.Barrel, 280f, 283f);
-        EngineHost.SetKey(KeyCode.RightArrow, false);
-        EngineHost.SetAxis("Horizontal", 1);
-        EngineHost.RunFrames(90);
-        Assert.InRange(GameScene.Barrel, 75f, 80f);
-        EngineHost.SetAxis("Horizontal", 0);
-
         loaded = GameScene.BallAt(GameScene.Gun);
         EngineHost.SetKey(KeyCode.M, true);
         EngineHost.Step();
         EngineHost.SetKey(KeyCode.M, false);
         Assert.Equal(Ball.BallState.MOVING, loaded.state);
+        Assert.Equal(-Mathf.Sin(GameScene.Barrel * Mathf.Deg2Rad), loaded.dx, 3);
         Assert.True(EngineHost.RunUntil(() => world.gameplayState == State.AIMING && GameScene.BallAt(GameScene.Gun) != null));
+
+        EngineHost.SetKey(KeyCode.RightArrow, true);
+        EngineHost.RunFrames(150);
+        Assert.InRange(GameScene.Barrel, 280f, 283f);
+        EngineHost.SetKey(KeyCode.RightArrow, false);
+        EngineHost.SetAxis("Horizontal", -1);
+        EngineHost.RunFrames(90);
+        Assert.InRange(GameScene.Barrel, 77f, 80f);
+        EngineHost.SetAxis("Horizontal", 1);
+        EngineHost.RunFrames(30);
+        Assert.InRange(GameScene.Barrel, 0f, 5f);
+        EngineHost.SetAxis("Horizontal", 0);
         loaded = GameScene.BallAt(GameScene.Gun);
         EngineHost.SetButton("Fire1", true);
         EngineHost.Step();
         Assert.Equal(Ball.BallState.MOVING, loaded.state);
+        Assert.Equal(-Mathf.Sin(GameScene.Barrel * Mathf.Deg2Rad), loaded.dx, 3);
     }
 
     [Fact]

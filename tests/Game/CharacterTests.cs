@@ -39,8 +39,10 @@ public class CharacterTests : EngineTest
         // Below the fail line (-3.305) and so below the fear line (-2.78), away from the shots.
         Ball low = GameScene.MakeBall(new Vector3(1.5f, -3.4f, 0), Ball.BallType.RED, world);
 
+        SkeletonAnimation skeleton = character.GetComponent<SkeletonAnimation>();
         Assert.True(GameScene.Shoot(world, 90));
         Assert.True(character.Scared);
+        Assert.True(EngineHost.RunUntil(() => skeleton.AnimationName == "scared"));
         Assert.Equal(1, world.panicCount);
         Assert.True(GameScene.Shoot(world, 90));
         Assert.Equal(1, world.panicCount);
@@ -50,6 +52,7 @@ public class CharacterTests : EngineTest
         Assert.True(GameScene.Shoot(world, 90));
         Assert.False(character.Scared);
         EngineHost.RunFrames(30);
+        Assert.Equal("idle", skeleton.AnimationName);
         Assert.Equal(0f, failLine.color.a);
         Assert.DoesNotContain("Log: Achievement ACHIEVEMENT_ID_PLACEHOLDER: 100", EngineHost.Log);
 

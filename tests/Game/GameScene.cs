@@ -25,7 +25,10 @@ static class GameScene
         GameObject swap = new GameObject("SwapHitbox") { layer = 9 };
         swap.transform.position = SwapPoint;
         swap.AddComponent<BoxCollider2D>();
-        new GameObject("Gun").AddComponent<Cannon>().targetPoint = new GameObject("target");
+        GameObject gun = new GameObject("Gun"), target = new GameObject("target");
+        target.transform.SetParent(gun.transform);
+        target.transform.localPosition = Vector3.up;
+        gun.AddComponent<Cannon>().targetPoint = target;
         if (sfx)
         {
             GameObject s = new GameObject("Sfx");

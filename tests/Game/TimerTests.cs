@@ -13,10 +13,10 @@ public class TimerTests : EngineTest
         int local = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         Assert.InRange(timer.getTime(), local - 1, local + 1);
 
-        timer.setTimeData(new Dictionary<string, object> { { "now", 1000L } });
+        timer.setTimeData(new Dictionary<string, object> { { "now", 1700000050L } });
         Assert.InRange(timer.getTime(), local - 1, local + 1);
         timer.setOnline(true);
-        Assert.InRange(timer.getTime(), 1000, 1000 + (int)Time.realtimeSinceStartup + 1);
+        Assert.InRange(timer.getTime(), 1700000050, 1700000050 + (int)Time.realtimeSinceStartup + 1);
         timer.setOnline(false);
         Assert.InRange(timer.getTime(), local - 1, local + 1);
     }

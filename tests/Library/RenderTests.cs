@@ -118,11 +118,11 @@ public class RenderTests : EngineTest
         Assert.Equal(new Vector2(1 + 0.01f, -0.01f), flat.GetComponent<MeshFilter>().mesh.uv[1]);
         Assert.Same(material, flat.GetComponent<MeshRenderer>().sharedMaterial);
 
-        GameObject disc = MeshUtils.createTexturedCircularMeshObject(1f, material);
+        GameObject disc = MeshUtils.createTexturedCircularMeshObject(2f, material);
         Mesh circle = disc.GetComponent<MeshFilter>().mesh;
         Assert.Equal(41, circle.vertices.Length);
-        Near(Vector3.up, circle.vertices[1]);
-        Near(Vector3.right, circle.vertices[11]);
+        Near(Vector3.up * 2, circle.vertices[1]);
+        Near(Vector3.right * 2, circle.vertices[11]);
         Assert.Equal(new Vector2(0.5f, 1f), circle.uv[1]);
         Assert.Equal(new[] { 0, 40, 1 }, circle.triangles.Skip(120));
         Assert.Equal(UnityEngine.Rendering.ShadowCastingMode.Off, disc.GetComponent<MeshRenderer>().shadowCastingMode);

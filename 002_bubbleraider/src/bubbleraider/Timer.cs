@@ -65,7 +65,7 @@ public class Timer
     {
         // Adds the seconds since app start, so the time is only correct if now was set when the
         // app started.
-        return (int)(this.now + UnityEngine.Time.realtimeSinceStartup);
+        return this.now + (int)UnityEngine.Time.realtimeSinceStartup;
     }
 
     public int getTime()

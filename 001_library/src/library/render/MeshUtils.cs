@@ -98,10 +98,11 @@ namespace library.render
 			//calc vertices in a circle formation
 			for(int i=1;i<len;i++)
 			{
-				//unit circle, will be -1...1
-				vertices[i] = Quaternion.AngleAxis(pulseRate*(i-1),Vector3.back) * Vector3.up;
+				//direction on the unit circle, -1...1; the rim vertex sits at the radius
+				Vector3 rim = Quaternion.AngleAxis(pulseRate*(i-1),Vector3.back) * Vector3.up;
+				vertices[i] = rim * radius;
 				// Maps the unit circle to a UV disc centered at 0.5,0.5 with radius 0.5.
-				uvs[i] = new Vector2(0.5f+(vertices[i].x/2.0f),0.5f+(vertices[i].y/2.0f));
+				uvs[i] = new Vector2(0.5f+(rim.x/2.0f),0.5f+(rim.y/2.0f));
 			}
 			
 			//connect the center with each pair of neighbouring rim vertices

@@ -293,7 +293,7 @@ namespace bubbleraider.level.objects
 				if(rot2.z < 80 || rot2.z > 280)
 				{
 					transform.localEulerAngles = rot2;
-					targetPoint2D = new Vector2(targetPoint.transform.position.x, targetPoint.transform.position.y);
+					currentTargetPoint2D = targetPoint2D = new Vector2(targetPoint.transform.position.x, targetPoint.transform.position.y);
 				}
 			} 
 			else if (Input.GetKey(KeyCode.D) || Input.GetKey(KeyCode.RightArrow))
@@ -303,7 +303,7 @@ namespace bubbleraider.level.objects
 				if(rot2.z < 80 || rot2.z > 280)
 				{
 					transform.localEulerAngles = rot2;
-					targetPoint2D = new Vector2(targetPoint.transform.position.x, targetPoint.transform.position.y);
+					currentTargetPoint2D = targetPoint2D = new Vector2(targetPoint.transform.position.x, targetPoint.transform.position.y);
 	            }
 			} 
 
@@ -321,11 +321,11 @@ namespace bubbleraider.level.objects
 			{
 				// Stick input under 0.1 either way is ignored as dead zone; full tilt turns 150
 				// degrees per second.
-				var rot2 = transform.localEulerAngles + new Vector3(0, 0, InputHandler.GetAxis(InputHandler.Sticks.LEFTSTICK_X) * (150 * Time.deltaTime));
+				var rot2 = transform.localEulerAngles + new Vector3(0, 0, -InputHandler.GetAxis(InputHandler.Sticks.LEFTSTICK_X) * (150 * Time.deltaTime));
 				if(rot2.z < 80 || rot2.z > 280)
 				{
 					transform.localEulerAngles = rot2;
-					targetPoint2D = new Vector2(targetPoint.transform.position.x, targetPoint.transform.position.y);
+					currentTargetPoint2D = targetPoint2D = new Vector2(targetPoint.transform.position.x, targetPoint.transform.position.y);
 	            }
 			} 
 

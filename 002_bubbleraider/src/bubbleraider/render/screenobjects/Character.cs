@@ -6,7 +6,8 @@ namespace bubbleraider.render.screenobjects
 {
 	/// <summary>
 	/// The mascot beside the cannon. Each state plays its animation on the Spine component; passing
-	/// the spare ball ends after PASSING_TIME, calls back and returns to idle.
+	/// the spare ball ends after PASSING_TIME, calls back and returns to idle, or to scared while
+	/// Scared is set.
 	/// </summary>
 	public class Character : MonoBehaviour
 	{
@@ -53,7 +54,7 @@ namespace bubbleraider.render.screenobjects
 		{
 			if (state == GameDisplayContainer.CHAR_STATE.PASSING && Time.time >= passingEnds)
 			{
-				switchState(GameDisplayContainer.CHAR_STATE.IDLE);
+				switchState(Scared ? GameDisplayContainer.CHAR_STATE.SCARED : GameDisplayContainer.CHAR_STATE.IDLE);
 				if (callback != null)
 					callback();
 			}
