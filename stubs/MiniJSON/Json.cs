@@ -12,13 +12,15 @@ namespace MiniJSON
 {
     public static class Json
     {
-        /// <summary>Null for text that is not JSON.</summary>
+        /// <summary>Reads the first JSON value and leaves the text after it, as MiniJSON does (CommHandler.decode
+        /// reads an answer whose hash follows the JSON). Null for text that does not start with JSON.</summary>
         public static object Deserialize(string json)
         {
             if (json == null) return null;
             try
             {
-                using (JsonDocument doc = JsonDocument.Parse(json))
+                Utf8JsonReader reader = new Utf8JsonReader(Encoding.UTF8.GetBytes(json));
+                using (JsonDocument doc = JsonDocument.ParseValue(ref reader))
                 {
                     return ToObject(doc.RootElement);
                 }

@@ -91,8 +91,8 @@ public class CommTests : EngineTest
     public void L8_BadHashServerErrorsAndEmptyReplyBecomeErrors()
     {
         string[] replies = { Signed("{\"ok\":1}", "other"), Signed("{\"err\":3,\"message\":\"banned\"}"),
-            Signed("{\"err\":\"0\",\"message\":{\"err\":2}}"), "" };
-        string[] messages = { "Parser Error", "banned", "Unknown Error", "data length is zero" };
+            Signed("{\"err\":\"0\",\"message\":{\"err\":2}}"), Signed("{\"err\":4,\"message\":\"closed\"}", "other"), "" };
+        string[] messages = { "Parser Error", "banned", "Unknown Error", "closed", "data length is zero" };
 
         for (int i = 0; i < replies.Length; i++)
         {
