@@ -244,7 +244,7 @@ public class SocialTests : EngineTest
         Friend other = LoadFriend("{\"id\":\"55\",\"name\":\"Cy\"}");
         other.getProfilePictureUI(panel.transform);
         Assert.True(EngineHost.RunUntil(() => image.sprite != null));
-        Assert.Equal(new Rect(0, 0, 50, 50), image.sprite.rect);
+        Assert.Equal(new Rect(0, 0, 50, 32), image.sprite.rect);
 
         Friend missing = LoadFriend("{\"id\":\"56\"}");
         missing.getProfilePicture(holder.transform);

@@ -4,8 +4,9 @@ using UnityEngine;
 namespace library.render
 {
 	/// <summary>
-	/// Downloads the picture at URL and makes a Width x Height sprite of it, shown on this object's
-	/// SpriteRenderer, or on Image when IsUI. SpriteImage stays null until the picture has loaded.
+	/// Downloads the picture at URL and makes a Width x Height sprite of it (at most the picture's size),
+	/// shown on this object's SpriteRenderer, or on Image when IsUI. SpriteImage stays null until the
+	/// picture has loaded.
 	/// </summary>
 	public class ExternalSprite : MonoBehaviour
 	{
@@ -50,8 +51,8 @@ namespace library.render
 			}
 
 			Texture2D texture = www.texture;
-			int w = Width > 0 ? Width : texture.width;
-			int h = Height > 0 ? Height : texture.height;
+			int w = Width > 0 ? Mathf.Min(Width, texture.width) : texture.width;
+			int h = Height > 0 ? Mathf.Min(Height, texture.height) : texture.height;
 			spriteImage = Sprite.Create(texture, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f), 100);
 
 			if (IsUI)
