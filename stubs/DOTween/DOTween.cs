@@ -7,8 +7,6 @@ namespace DG.Tweening
     using System.Collections.Generic;
     using UnityEngine;
 
-    public delegate void TweenCallback();
-
     public class Tween
     {
         internal Func<Vector4> getter;
@@ -17,7 +15,6 @@ namespace DG.Tweening
         internal float duration, delay, elapsed;
         internal bool begun;
         internal Func<bool> targetAlive;
-        internal TweenCallback onComplete;
 
         internal bool complete;
 
@@ -34,7 +31,6 @@ namespace DG.Tweening
             setter(start + (end - start) * t);
             if (t < 1f) return true;
             complete = true;
-            if (onComplete != null) onComplete();
             return false;
         }
     }
@@ -113,12 +109,6 @@ namespace DG.Tweening
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             t.delay = delay;
-            return t;
-        }
-
-        public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onComplete = action;
             return t;
         }
     }

@@ -14,8 +14,7 @@ namespace Facebook.Unity
     public enum OGActionType
     {
         SEND,
-        ASKFOR,
-        TURN
+        ASKFOR
     }
 
     public interface IResult

@@ -27,8 +27,6 @@ namespace UnityEngine
 
         public static void LogError(object message) { Write("Error", message); }
 
-        public static void LogException(Exception exception) { Write("Exception", exception); }
-
         public static void Break() { Write("Log", "Debug.Break"); }
     }
 
@@ -37,7 +35,6 @@ namespace UnityEngine
         private static readonly Stopwatch clock = Stopwatch.StartNew();
 
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale = 1f;
@@ -46,7 +43,6 @@ namespace UnityEngine
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
             frameCount++;
@@ -54,7 +50,7 @@ namespace UnityEngine
 
         internal static void Restart()
         {
-            deltaTime = unscaledDeltaTime = time = 0f;
+            deltaTime = time = 0f;
             frameCount = 0;
             timeScale = 1f;
             clock.Restart();
@@ -94,11 +90,7 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
 
-        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-
         public static void SetInt(string key, int value) { Values[key] = value; }
-
-        public static void SetString(string key, string value) { Values[key] = value; }
 
         public static void Save()
         {
@@ -107,16 +99,15 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXPlayer = 1, WindowsPlayer = 2, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WebGLPlayer = 17 }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
 
     public enum SystemLanguage
     {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-        Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-        Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian,
-        Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+        Arabic, Chinese, Czech, Danish, Dutch, English, Finnish, French, German, Greek, Hebrew, Indonesian, Italian,
+        Japanese, Korean, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Spanish, Swedish, Turkish,
+        Ukrainian, Vietnamese, Unknown
     }
 
     public static class Application
@@ -170,7 +161,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         /// <summary>The first camera of the scene that is active, or null.</summary>
@@ -205,11 +195,8 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        Mouse0 = 323, Mouse1, Mouse2
+        A = 97, D = 100, M = 109,
+        RightArrow = 275, LeftArrow
     }
 
     /// <summary>Reads what the host set for the current frame; down and up only in the frame of the change.</summary>
@@ -222,8 +209,8 @@ namespace UnityEngine
         internal static readonly Dictionary<string, float> pendingAxes = new Dictionary<string, float>();
 
         private static bool pressed, pressedBefore;
-        private static HashSet<KeyCode> keys = new HashSet<KeyCode>(), keysBefore = new HashSet<KeyCode>();
-        private static HashSet<string> buttons = new HashSet<string>(), buttonsBefore = new HashSet<string>();
+        private static HashSet<KeyCode> keys = new HashSet<KeyCode>();
+        private static HashSet<string> buttons = new HashSet<string>();
         private static Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; private set; }
@@ -233,9 +220,7 @@ namespace UnityEngine
             pressedBefore = pressed;
             pressed = pendingPressed;
             mousePosition = pendingPointer;
-            keysBefore = keys;
             keys = new HashSet<KeyCode>(pendingKeys);
-            buttonsBefore = buttons;
             buttons = new HashSet<string>(pendingButtons);
             axes = new Dictionary<string, float>(pendingAxes);
         }
@@ -249,9 +234,7 @@ namespace UnityEngine
             pendingButtons.Clear();
             pendingAxes.Clear();
             keys.Clear();
-            keysBefore.Clear();
             buttons.Clear();
-            buttonsBefore.Clear();
             axes.Clear();
         }
 
@@ -271,11 +254,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    public class UnityException : Exception
-    {
-        public UnityException() { }
-        public UnityException(string message) : base(message) { }
-    }
+    public class UnityException : Exception { }
 
     /// <summary>A GUI event; the project only passes it through.</summary>
     public class Event { }

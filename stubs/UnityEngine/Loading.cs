@@ -109,14 +109,8 @@ namespace UnityEngine
         }
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
-    }
-
     /// <summary>Loads from this stand-in's bundles complete at once.</summary>
-    public class AssetBundleRequest : AsyncOperation
+    public class AssetBundleRequest : YieldInstruction
     {
         public Object asset { get; internal set; }
     }
@@ -283,8 +277,6 @@ namespace UnityEngine
         public string url { get; private set; }
 
         public WWW(string url) : this(url, (byte[])null, null) { }
-
-        public WWW(string url, byte[] postData) : this(url, postData, new Dictionary<string, string>()) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {

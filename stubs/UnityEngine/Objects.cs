@@ -96,7 +96,6 @@ namespace UnityEngine
         private bool active = true;
 
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
 
@@ -115,11 +114,7 @@ namespace UnityEngine
             AddComponent(typeof(Transform));
         }
 
-        public GameObject gameObject { get { return this; } }
-
         public Transform transform { get { return (Transform)components[0]; } }
-
-        public bool activeSelf { get { return active; } }
 
         public bool activeInHierarchy
         {
@@ -180,7 +175,6 @@ namespace UnityEngine
         {
             GameObject copy = new GameObject(parent == null ? name + "(Clone)" : name, true);
             copy.layer = layer;
-            copy.tag = tag;
             copy.active = active;
             Transform t = copy.transform;
             t.localPosition = transform.localPosition;
@@ -207,8 +201,6 @@ namespace UnityEngine
 
         public override string name { get { return gameObject != null ? gameObject.name : base.name; } set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
 
-        public string tag { get { return gameObject.tag; } }
-
         internal virtual void OnAdded() { }
 
         internal virtual Component CloneFor(GameObject owner)
@@ -226,8 +218,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-
-        public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 
@@ -370,8 +360,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-
         public static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);

@@ -90,9 +90,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point;
         public float fraction;
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
 
     public static class Physics2D
@@ -107,7 +105,7 @@ namespace UnityEngine
                 foreach (Collider2D c in go.GetComponents<Collider2D>().Where(c => c.enabled))
                 {
                     float? t = c.Meet(start, end);
-                    if (t.HasValue) hits.Add(new RaycastHit2D { collider = c, fraction = t.Value, point = start + (end - start) * t.Value });
+                    if (t.HasValue) hits.Add(new RaycastHit2D { collider = c, fraction = t.Value });
                 }
             return hits.OrderBy(h => h.fraction).ToArray();
         }
@@ -147,7 +145,6 @@ namespace UnityEngine
         public class Image : MonoBehaviour
         {
             public Sprite sprite;
-            public Color color = Color.white;
         }
     }
 

@@ -6,9 +6,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Bilinear = 1, Trilinear }
 
     public class Texture : Object
     {
@@ -175,7 +175,7 @@ namespace UnityEngine
 
     namespace Rendering
     {
-        public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+        public enum ShadowCastingMode { Off, On }
     }
 
     public class Renderer : Component
