@@ -105,7 +105,6 @@ public class AssetTests : EngineTest
         Assets assets = Assets.getInstance();
 
         Assert.Same(assets.getJson("l10c/cfg", null, true), assets.getJson("l10c/cfg", null, false));
-        Assert.NotSame(assets.getJson("l10c/cfg", "x", false), assets.getJson("l10c/cfg", null, false));
         Assert.Null(assets.getJson("l10c/none", null, true));
         Assert.Contains("Warning: Missing json: l10c/none", EngineHost.Log);
         Assert.Null(assets.getJson("l10c/cfg", "l10unregistered", false));

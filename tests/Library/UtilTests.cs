@@ -47,15 +47,9 @@ public class UtilTests : EngineTest
 
     // L13
     [Fact]
-    public void CountdownText()
-    {
-        Assert.Equal("01:02:05", TextUtils.secondsToCountdownTime(3725));
-    }
-
-    // L13
-    [Fact]
     public void TimeTextsForEveryRange()
     {
+        Assert.Equal("01:02:05", TextUtils.secondsToCountdownTime(3725));
         Assert.Equal("02:05", TextUtils.secondsToCountdownTime(3725, false));
         Assert.Equal("00:00:00", TextUtils.secondsToCountdownTime(-1));
         Assert.Equal("00:00", TextUtils.secondsToCountdownTime(-1, false));
