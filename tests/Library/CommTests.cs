@@ -131,5 +131,19 @@ public class CommTests : EngineTest
         Assert.True(EngineHost.RunUntil(() => !client.working() && requests.Count == 3, 0.1f));
         Assert.Equal(1L, client.getResponse()["ok"]);
         Assert.Equal(6, client.getRetriesLeft());
+
+        // A retry that fails before the first error is cleared counts as a failure too.
+        answer = n => n < 5 ? (503, "") : (200, Signed("{\"ok\":2}"));
+        Client again = new Client(url);
+        again.Send(Request);
+        Assert.True(EngineHost.RunUntil(() => { again.working(); return again.getRetriesLeft() == 6; }, 0.1f));
+        // Offline while the retry waits: polling does not use up more retries.
+        EngineHost.Reachable = false;
+        for (int i = 0; i < 5; i++) { again.working(); EngineHost.Step(0.01f); }
+        Assert.Equal(6, again.getRetriesLeft());
+        Assert.True(EngineHost.RunUntil(() => { again.working(); return requests.Count == 6; }, 0.1f));
+        again.clearError();
+        Assert.True(EngineHost.RunUntil(() => !again.working(), 0.1f));
+        Assert.Equal(2L, again.getResponse()["ok"]);
     }
 }

@@ -152,9 +152,16 @@ public class DataTests : EngineTest
         Assert.Equal("b", TestHandler.getString("l5_shop", "name"));
         Assert.True(TestHandler.getBoolean("l5_shop", "on"));
         Assert.Equal(new List<object> { 1L }, TestHandler.getList("l5_shop", "rows"));
+        Assert.Equal(new object[] { 1L }, TestHandler.getArray("l5_shop", "rows"));
         Assert.False(TestHandler.hasField("l5_shop", "none"));
         Assert.Equal(0, TestHandler.getInt("l5_shop", "none"));
         Assert.Null(TestHandler.getString("l5_other", "name"));
+    }
+
+    private static bool Active(string name)
+    {
+        object test = ((System.Collections.IDictionary)typeof(TestHandler).GetField("tests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[name];
+        return (bool)test.GetType().GetField("active").GetValue(test);
     }
 
     [Fact]
@@ -168,8 +175,14 @@ public class DataTests : EngineTest
             { "l5_late", AbTest("segment", 1L, "data", seg, "exclude", "1970-01-03") },
             { "l5_web", AbTest("platform", "web") },
             { "l5_mobile", AbTest("platform", "mobile") },
+            { "l5_after", AbTest("after", "1970-01-01 12:00") },
+            { "l5_new", AbTest("after", "1970-01-02") },
+            { "l5_bad", AbTest("after", "soon") },
+            { "l5_all", AbTest("groups", new List<object> { 0L, 1L, 2L, 3L, 4L, 5L, 6L, 7L, 8L, 9L }) },
+            { "l5_none", AbTest("groups", new List<object>()) },
         };
         TestHandler.init(86399, tests);
+        Assert.Equal(new[] { true, false, true, true, false }, new[] { "l5_after", "l5_new", "l5_bad", "l5_all", "l5_none" }.Select(Active));
         Assert.Equal("control", TestHandler.getString("l5_auto", "v"));
         Assert.Equal("test", TestHandler.getString("l5_time", "v"));
         Assert.Equal("control", TestHandler.getString("l5_late", "v"));
@@ -250,5 +263,18 @@ public class DataTests : EngineTest
         EngineHost.Reachable = false;
         EventManager.Instance.logEvent("shop", "sell");
         Assert.Single(second.Events);
+    }
+
+    [Fact]
+    public void L7_GoogleAnalyticsSendsEscapedHitsFromUpdate()
+    {
+        EngineHost.Redirect("https://www.google-analytics.com/", ResourcesFolder + "/");
+        Type ga = typeof(TestHandler).Assembly.GetType("library.data.GoogleAnalytics");
+        object tracker = ga.GetMethod("getInstance").Invoke(null, null);
+        ga.GetMethod("trackEvent").Invoke(tracker, new object[] { "shop & co", "buy", "gem 2", 3.0 });
+        EngineHost.Step();
+        WWW hit = (WWW)ga.GetField("www", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tracker);
+        Assert.NotNull(hit);
+        Assert.Contains("&t=tracking&ec=shop+%26+co&ea=buy&el=gem+2&ev=3&z=", hit.url);
     }
 }

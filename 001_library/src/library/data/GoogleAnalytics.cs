@@ -78,7 +78,7 @@ namespace library.data
         {
             if (instance == null)
             {
-                instance = new GoogleAnalytics();
+                instance = new GameObject("GoogleAnalytics").AddComponent<GoogleAnalytics>();
             }
 
 
@@ -91,11 +91,11 @@ namespace library.data
         public void trackEvent(string category, string action, string label, double value)
         {
             string eventAction = buildAction("tracking");
-            eventAction += "&ec=" + category;
-            eventAction += "&ea=" + action;
+            eventAction += "&ec=" + WWW.EscapeURL(category);
+            eventAction += "&ea=" + WWW.EscapeURL(action);
             if (label != null)
             {
-                eventAction += "&el=" + label;
+                eventAction += "&el=" + WWW.EscapeURL(label);
             }
 
             // Only finite values add ev; NaN and infinities leave it out.

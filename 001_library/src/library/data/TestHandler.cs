@@ -65,7 +65,7 @@ namespace library.data
 					// accountCreated, so the test stays active.
 					int unixTime = getUnixTime(time);
 					
-					if (unixTime < accountCreated)
+					if (accountCreated < unixTime)
 						isActive = false;
 				} 
 				
@@ -85,12 +85,12 @@ namespace library.data
 				{
 					int pGroup = getPlayerGroup();
 					
-					Array groups = (Array) testData["groups"];
+					List<System.Object> groups = (List<System.Object>) testData["groups"];
 					
 					bool inGroup = false;
-					for (int i = 0; i < groups.Length; i++)
+					for (int i = 0; i < groups.Count; i++)
 					{
-						if ((int) groups.GetValue(i) == pGroup)
+						if (Convert.ToInt32(groups[i]) == pGroup)
 						{
 							inGroup = true;
 							break;
@@ -306,7 +306,7 @@ namespace library.data
 			{
 				System.Object o = getObject(testName, field);
 				
-				return (Array) o;
+				return ((List<System.Object>) o)?.ToArray();
 			}
 			
 			return null;

@@ -287,6 +287,7 @@ public class AssetLoader {
 			}
 			break;
 		}
+        req.loader.Dispose();
         working.Remove(req);
         if( req.state == RequestState.ERROR) {
             req.triesLeft--;

@@ -131,7 +131,7 @@ public class CommHandler {
     * @return [ String ] holding hash string.
     */
     private String computeHash(byte[] contents) {
-        SHA1 hashengine = new SHA1CryptoServiceProvider();
+        using SHA1 hashengine = new SHA1CryptoServiceProvider();
         byte[] hash = hashengine.ComputeHash(contents);
         string hexStr = TextUtils.byteArrayToHexString(hash);
         return hexStr.ToLower();

@@ -66,6 +66,7 @@ public class HttpConnector : IConnector {
 
 	public void close() {
 		closed = true;
+		if( www != null ) www.Dispose();
 	}
 
 	private void operateRetries() {
@@ -85,14 +86,15 @@ public class HttpConnector : IConnector {
 		}
 		if( www == null) {
 			//check for no connection
-			if( !library.data.SystemParameters.isOnline() ) operateRetries();
+			if( !library.data.SystemParameters.isOnline() && delayTimer <= 0f ) operateRetries();
 			return;
 		}
 		if(!commsStarted ) return;
 		if(!www.isDone) return;
-		if( errorObj == null && !string.IsNullOrEmpty(www.error) ) {
+		if( !string.IsNullOrEmpty(www.error) ) {
 			Debug.LogWarning("www response error "+ www.error);
 			errorObj = new Exception( www.error );
+			www.Dispose();
 			www = null;
 			commsStarted = false;
 			operateRetries();
@@ -100,6 +102,7 @@ public class HttpConnector : IConnector {
 		if( www != null && recievedData == null && www.isDone ) {
 			recievedData = www.bytes;
 			Debug.Log("loaded response data " + www.bytes.Length + "[" + Encoding.UTF8.GetString(www.bytes,0,www.bytes.Length) + "]");
+			www.Dispose();
 			www = null;
 			commsStarted = false;
 		}
