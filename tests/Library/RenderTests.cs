@@ -55,7 +55,13 @@ public class RenderTests : EngineTest
         Assert.Same(sheet.getSourceTexture(), both.GetComponent<MeshRenderer>().material.mainTexture);
 
         RegisterBundle("l11b", "{\"l11bsheet\":{\"type\":\"Sprite\",\"sprites\":[\"b1\",\"b2\"]}}");
-        Assert.Equal(new[] { "b1", "b2" }, new SpriteCollection("l11bsheet", "l11b").getSpriteNames());
+        SpriteCollection bundled = new SpriteCollection("l11bsheet", "l11b");
+        Assert.Equal(new[] { "b1", "b2" }, bundled.getSpriteNames());
+        Assert.Equal(new Vector2(1, 1), bundled.getAsMesh("b1", Matrix4x4.identity).uv[2]);
+        UnityEngine.Object.Destroy(bundled.GetSprite("b1"));
+        Sprite rebuilt = bundled.GetSprite("b1");
+        Assert.True(rebuilt != null && rebuilt.name == "b1");
+        Assert.Equal(new Rect(0, 0, 100, 100), rebuilt.rect);
         Assert.Empty(new SpriteCollection("l11nosheet", "l11b").getSpriteNames());
         Assert.Contains("Warning: Missing : l11nosheet", EngineHost.Log);
     }
@@ -77,6 +83,7 @@ public class RenderTests : EngineTest
         Assert.Equal(new Rect(1, 1, 64, 32), wide.rect);
         Assert.Equal(new Rect(66, 1, 16, 48), tall.rect);
         Assert.Equal(Color.red, wide.texture.GetPixel(64, 1));
+        Assert.Equal(new Color(1, 0, 1, 0), wide.texture.GetPixel(65, 1));
         Assert.Equal(new[] { "wide", "tall" }, merged.getUsageList());
         Assert.Null(merged.GetSprite("none"));
 
@@ -96,13 +103,17 @@ public class RenderTests : EngineTest
         font.buildScoreText(parent, 1234);
         Assert.Equal(new[] { "value_1", "value_2", "value_,", "value_3", "value_4" }, font.spriteContainer.Select(g => g.name));
         Assert.Equal("score_3::1", font.spriteContainer[3].GetComponent<SpriteRenderer>().sprite.name);
-        Near(new Vector3(-0.66f, 0.2f, -0.1f), font.spriteContainer[0].transform.position);
-        Near(new Vector3(0.06f, 0.2f, -0.1f), font.spriteContainer[4].transform.position);
-        Near(new Vector3(-0.43f, -0.06f, 0f), font.spriteContainer[2].transform.position);
+        Near(new Vector3(-0.54f, 0.2f, -0.1f), font.spriteContainer[0].transform.position);
+        Near(new Vector3(0.18f, 0.2f, -0.1f), font.spriteContainer[4].transform.position);
+        Near(new Vector3(-0.31f, -0.06f, 0f), font.spriteContainer[2].transform.position);
 
         font.buildTextFromInt(7, parent, Vector3.one, SpriteFont.TextType.level, 1f, true);
         Assert.Equal("level_7::1", font.spriteContainer[5].GetComponent<SpriteRenderer>().sprite.name);
         Near(Vector3.one, font.spriteContainer[5].transform.localPosition);
+
+        font.buildScoreText(parent, 1234);
+        Near(new Vector3(-0.54f, 0.2f, -0.1f), font.spriteContainer[0].transform.position);
+        Near(font.spriteContainer[0].transform.position, font.spriteContainer[6].transform.position);
     }
 
     [Fact]
@@ -132,12 +143,13 @@ public class RenderTests : EngineTest
     public void L11_SpriteAnimatorBuildsAndPlaysAnimations()
     {
         WriteResource("l11anim.json", "{\"frames\":[{\"filename\":\"l11run_left_1.png\"},{\"filename\":\"l11run_left_2.png\"},"
-            + "{\"filename\":\"l11death_4.png\"},{\"filename\":\"l11death_5.png\"}]}");
+            + "{\"filename\":\"l11death_4.png\"},{\"filename\":\"l11death_5.png\"},{\"filename\":\"l11death_slow_7.png\"}]}");
         SpriteAnimator animator = SpriteAnimator.Instance;
         animator.buildAnimsFromJson("l11anim");
 
         Assert.Equal(new[] { 1, 2 }, animator.Animations["l11run_left"].animFrames);
         Assert.Equal(new[] { 4, 5 }, animator.Animations["l11death"].animFrames);
+        Assert.Equal(new[] { 7 }, animator.Animations["l11death_slow"].animFrames);
         Assert.Equal(new[] { 2, 1, 2 }, new[] { 0, 1, 2 }.Select(i => animator.playAnim("l11u1", "l11run_left", 0f)));
         Assert.Equal(new[] { 5, 5 }, new[] { 0, 1 }.Select(i => animator.playAnim("l11u2", "l11death", 0f)));
         Assert.Equal(-1, animator.playAnim("l11u3", "l11none", 0f));

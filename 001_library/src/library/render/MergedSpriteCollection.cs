@@ -331,12 +331,12 @@ namespace library.render
 			dr.x = dx;
 			dr.y = dy;
 			
-			// Copies one extra column and row beyond the rect, which also enter the texel count.
-			Color[] srcpixles = srcTx.GetPixels((int)r.x,(int)r.y,(int)r.width+1,(int)r.height+1);
+			// Copies exactly the rect, so a sprite reaching its texture's edge stays inside it.
+			Color[] srcpixles = srcTx.GetPixels((int)r.x,(int)r.y,(int)r.width,(int)r.height);
 			
 			texelCounter += srcpixles.Length;
 			
-			atlas.SetPixels(dx,dy,(int)r.width+1,(int)r.height+1,srcpixles);
+			atlas.SetPixels(dx,dy,(int)r.width,(int)r.height,srcpixles);
 			
 			// Sprite.Create takes a normalized pivot, while Sprite.pivot is in pixels, e.g. 16,8
 			// on a 32x16 sprite gives 0.5,0.5.

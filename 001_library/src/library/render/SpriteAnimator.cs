@@ -88,9 +88,9 @@ namespace library.render
 						animID += "_"+splitId[i];
 				}
 				
-				// Frames are grouped while consecutive names contain the current id; the list must
+				// Frames are grouped while consecutive names have the current id; the list must
 				// be ordered by animation.
-				if(spriteName.Contains(animID)){
+				if(string.Join("_", splitId.Take(Math.Max(splitId.Count-1, 1))) == animID){
 					
 					// The last underscore part must be an integer frame number or int.Parse
 					// throws.
@@ -112,11 +112,17 @@ namespace library.render
 					for(int i = 1; i < splitId.Count-1; i++)
 						animID += "_"+splitId[i];
 					
-					animFrames.Add(int.Parse(splitId[splitId.Count-1]));
+					if(splitId.Count-1 > 0)
+						animFrames.Add(int.Parse(splitId[splitId.Count-1]));
 					
 					createNow = false;
 				}
 			}
+			
+			// A new id on the last entry starts a list that the loop does not close, so it is
+			// created here; any other last id already exists and createAnimation keeps it.
+			if(animFrames.Count > 0)
+				createAnimation(animID,animFrames.ToArray());
 		}
 		
 		private void createAnimation(string id,int[] frames){

@@ -132,6 +132,8 @@ namespace library.render
                             assets[tempsprites[i].name] = tempsprites[i];
                         else
                             assets.Add(tempsprites[i].name, tempsprites[i]);
+                        // As with Resources, the source texture is taken from the last sprite loaded.
+                        spriteTexture = tempsprites[i].texture;
                     }
                 }
 
@@ -143,9 +145,24 @@ namespace library.render
                     spriteDict = assets;
             }
 
+            cacheData();
             oldSheet = _sheetName;
             oldBundle = _bundleName;
         }
+
+		/// <summary>
+		/// Keeps each sprite's rect, pivot and pixels per unit as text in dataCache, so GetNewSprite
+		/// can rebuild a sprite that was destroyed.
+		/// </summary>
+		private void cacheData()
+		{
+			dataCache = new Dictionary<string, string[]>();
+			foreach (KeyValuePair<string, Sprite> kvp in spriteDict)
+			{
+				Sprite s = kvp.Value;
+				dataCache[kvp.Key] = new string[] { kvp.Key, s.rect.x.ToString(), s.rect.y.ToString(), s.rect.width.ToString(), s.rect.height.ToString(), s.pivot.x.ToString(), s.pivot.y.ToString(), s.pixelsPerUnit.ToString() };
+			}
+		}
 
 		/// <summary>
 		/// Retrieves the GameObject names as an array of strings
@@ -238,9 +255,11 @@ namespace library.render
 
 
 			if(assets.ContainsKey(name)){
-				// The cache is replaced only when the reloaded sheet has the requested name, so a
-				// miss leaves the current cache untouched.
+				// The cache and source texture are replaced only when the reloaded sheet has the
+				// requested name, so a miss leaves them untouched.
 				spriteDict = assets;
+				spriteTexture = assets[name].texture;
+				cacheData();
 				return getCachedSprite(name);
 			}
 
@@ -443,13 +462,12 @@ namespace library.render
 			renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 			renderer.receiveShadows = false;
 			MeshRenderer meshRenderer = go.GetComponent<MeshRenderer>();
-			// The material always uses the Sprites/Default shader whatever shaderName holds.
-			Material tempMaterial = new Material(Shader.Find("Sprites/Default"));
+			Material tempMaterial = new Material(Shader.Find(shaderName));
 			tempMaterial.color = Color.white;
-			meshRenderer.material.mainTexture = texture;
+			tempMaterial.mainTexture = texture;
 			tempMaterial.SetTexture("texture", texture);
 			meshRenderer.sharedMaterial = tempMaterial;
-			renderer.material.mainTexture = texture;
+			renderer.sharedMaterial.mainTexture = texture;
 			go.transform.position = new Vector3(0, 0, 0);
 			MeshFilter meshFilter = go.GetComponent<MeshFilter>();
 			meshFilter.mesh = mesh;

@@ -88,10 +88,12 @@ namespace library.render {
 			
 			float width = 0.0f;
 			float totalWidth = 0.0f;
+			List<GameObject> row = new List<GameObject>();
 			for (int i = 0; i < valueString.Length; i++ ) {
 				
 				GameObject number = new GameObject("value_"+valueString[i]);
 				number.transform.parent = parent;
+				row.Add(number);
 				SpriteRenderer numberSprite = number.AddComponent<SpriteRenderer>();
 				if(textType == TextType.level){
 					// Each character must be a digit; a negative value's minus sign makes
@@ -107,7 +109,7 @@ namespace library.render {
 				// Each digit advances three quarters of its sprite width, for example a width of
 				// 0.4 moves 0.3 before scaling.
 				width = numberSprite.sprite.bounds.size.x/2.0f+numberSprite.sprite.bounds.size.x/4.0f;
-				totalWidth += width;
+				totalWidth += width*localscale;
 				curPos += new Vector3(width*localscale,0,0);
 				
 				if(keep){
@@ -121,16 +123,17 @@ namespace library.render {
 					SpriteRenderer xSprite = x.AddComponent<SpriteRenderer>();
 					xSprite.sprite = spriteCollection.GetSprite("score_comma::1");
 					
-					x.transform.localPosition = new Vector3(number.transform.localPosition.x-0.01f,-0.06f,0f);
+					// The comma is centred 0.06 below the bottom of the digit row.
+					x.transform.localPosition = new Vector3(number.transform.localPosition.x-0.01f,number.transform.localPosition.y-numberSprite.sprite.bounds.size.y/2.0f*localscale-0.06f,0f);
 
 					spriteContainer.Add(x);
+					row.Add(x);
 				}
 			}
 			
 			if(centerText){
-				// Centring shifts every object in spriteContainer, including ones from earlier
-				// calls, by half the unscaled total width.
-				foreach (GameObject number in spriteContainer) {
+				// Centring shifts only the objects of this call, by half the scaled total width.
+				foreach (GameObject number in row) {
 					if(number != null){
 						number.transform.position = new Vector3(number.transform.position.x - totalWidth/2.0f,number.transform.position.y,number.transform.position.z);
 					}
