@@ -82,10 +82,15 @@ public class UtilTests : EngineTest
 
         EngineHost.Step(0.5f);
         Assert.Equal(500f, PDTime.getTime(PDTime.TIME_MILLISECONDS));
+        Assert.Equal(0.5 / 3600, PDTime.getTime(PDTime.TIME_HOURS), 6);
+        Assert.InRange(PDTime.getUnixTime() - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), -1000, 1000);
         CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Assert.Equal("02/03 01:05", PDTime.displayTimeDate(33 * 86400 + 3900));
         Assert.Equal("03/02 01:05", PDTime.displayTimeDate(33 * 86400 + 3900, false));
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        Assert.Equal("02/03 01:05", PDTime.displayTimeDate(33 * 86400 + 3900));
+        Assert.Equal("1234.50", TextUtils.formatNumber(1234.5));
         CultureInfo.CurrentCulture = culture;
     }
 
@@ -102,6 +107,8 @@ public class UtilTests : EngineTest
         Assert.Equal("1234", TextUtils.padNumber(1234, 2));
         Assert.Equal("1pm", TextUtils.hourToString(13));
         Assert.Equal("9am", TextUtils.hourToString(9));
+        Assert.Equal("12am", TextUtils.hourToString(0));
+        Assert.Equal("12pm", TextUtils.hourToString(12));
         Assert.Equal("ab", TextUtils.trim(" \tab \t"));
         Assert.Equal("123", TextUtils.getFbIdFromUrl("https://graph.facebook.com/123/picture"));
         Assert.Equal("0AFF", TextUtils.byteArrayToHexString(TextUtils.hexStringToByteArray("0aff")));

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text;
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace library.render {
@@ -200,7 +201,7 @@ namespace library.render {
 				// Remainders are shown only below 2 of the larger unit, for example 90 seconds
 				// gives "1 minute, 30 seconds" but 150 gives "2 minutes".
 				if (min < 2 && sec % 60 != 0) {
-					return min + minute + padding + sec % 60 + seconds;
+					return min + minute + padding + sec % 60 + (sec % 60 == 1 ? second : seconds);
 				} else {
 					return min + minutes;
 				}
@@ -209,7 +210,7 @@ namespace library.render {
 			int hrs = (int)Mathf.Floor((float)(sec  / 3600));
 			if (hrs < 24) {
 				if (hrs < 2  && min % 60  != 0) {
-					return hrs + hour + padding + min % 60 + minutes;
+					return hrs + hour + padding + min % 60 + (min % 60 == 1 ? minute : minutes);
 				} else {
 					return hrs + hours;
 				}
@@ -219,7 +220,7 @@ namespace library.render {
 			
 			if (days2 < 30) {
 				if (days2 < 2  && hrs % 24  != 0) {
-					return days2 + day + padding + hrs % 24 + hours;
+					return days2 + day + padding + hrs % 24 + (hrs % 24 == 1 ? hour : hours);
 				} else {
 					return days2 + days;
 				}
@@ -238,8 +239,8 @@ namespace library.render {
 			if(neg) {
 				num = -num;
 			}
-			// The decimal point is searched as "." in the number's default string form.
-			string str = string.Empty+num;
+			// The number is written with the invariant culture, so the decimal point is always ".".
+			string str = num.ToString(CultureInfo.InvariantCulture);
 			int decMarker = str.LastIndexOf(".");
 			if(decMarker == -1) {
 				str += ".";
@@ -323,12 +324,12 @@ namespace library.render {
 		 */
 		public static string hourToString(int hour) {
 			string str = string.Empty;
-			// 0 gives 0am and 12 gives 12am.
-			if(hour > 12) {
-				str = (hour-12)+"pm";
+			// 0 gives 12am and 12 gives 12pm.
+			if(hour >= 12) {
+				str = (hour > 12 ? hour-12 : hour)+"pm";
 			}
 			else {
-				str = (hour)+"am";
+				str = (hour == 0 ? 12 : hour)+"am";
 			}
 			return str;
 		}

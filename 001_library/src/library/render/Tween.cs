@@ -36,9 +36,10 @@ public class Tween : MonoBehaviour
 					if (tweens [i].Callback != null) {
 						tweens [i].Callback ();
 					}
-					// Removing inside the loop shifts the next tween into this index, so that
-					// tween is skipped until the next frame.
+					// Removing inside the loop shifts the next tween into this index, so the
+					// index steps back to update that tween this frame too.
 					tweens.Remove (tweens [i]);
+					i--;
 				}
 			}
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using library.render;
 using UnityEngine;
 
@@ -13,7 +14,7 @@ namespace library.util
         /// <summary>Time specified in second</summary>
         public static float TIME_SECONDS = 1f;
         /// <summary>Time specified in hours</summary>        
-        public static float TIME_HOURS = 1;
+        public static float TIME_HOURS = 1f / 3600;
 
         /// <summary>Number of milliseconds in a week</summary>        
         public static long weekMillis = (1000 * 60 * 60 * 24 * 7);
@@ -38,15 +39,15 @@ namespace library.util
         /// <returns>The current time since the app started, scaled by the units.</returns>
         public static float getTime(float units)
         {
-            // Time.time is scaled game time in seconds. units = 1 gives seconds and units = 1000
-            // gives milliseconds.
+            // Time.time is scaled game time in seconds. units = 1 gives seconds, units = 1000
+            // gives milliseconds and units = 1/3600 gives hours.
             return Time.time * units;
         }
 
         /// <summary>UTC - milliseconds</summary>
         public static double getUnixTime()
         {
-            DateTime epochStart = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
+            DateTime epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             var result = (DateTime.UtcNow - epochStart).TotalMilliseconds;
             return result;
         }
@@ -72,7 +73,7 @@ namespace library.util
             string hourStr = TextUtils.padNumber(DateTime.Now.Hour, 2, "0");
             string minStr = TextUtils.padNumber(DateTime.Now.Minute, 2, "0");
             string secStr = TextUtils.padNumber(DateTime.Now.Second, 2, "0");
-            string milliStr = TextUtils.padNumber(DateTime.Now.Millisecond, 2, "0");
+            string milliStr = TextUtils.padNumber(DateTime.Now.Millisecond, 3, "0");
 
             if (secondCount)
             {
@@ -134,7 +135,7 @@ namespace library.util
                 suffix = weekSuffixes[0];
                 outStr += (int)weeks + suffix;
                 maxFields--;
-                if( maxFields > 0 && days > 0)
+                if( maxFields > 0 && days + hours + mins + seconds > 0)
                 {
                     if( useCommas )
                     {
@@ -152,7 +153,7 @@ namespace library.util
                 suffix = daySuffixes[0];
                 outStr += (int)days + suffix;
                 maxFields--;
-                if( maxFields > 0  && hours > 0)
+                if( maxFields > 0  && hours + mins + seconds > 0)
                 {
                     if( useCommas )
                     {
@@ -171,7 +172,7 @@ namespace library.util
                 outStr += (int)hours + suffix;
                 maxFields--;
 
-                if( maxFields > 0 && mins > 0 )
+                if( maxFields > 0 && mins + seconds > 0 )
                 {
                     if( useCommas )
                     {
@@ -288,9 +289,9 @@ namespace library.util
         {
             DateTime date = new DateTime(1970, 1, 1, 0,0,0, DateTimeKind.Utc);
             date = date.AddSeconds( seconds);
-            // Expects ToShortDateString to put the month first and the day second, separated by
-            // '/'. Int32.Parse throws if the current culture formats dates differently.
-            string[] datePieces = date.ToShortDateString().Split('/');
+            // The date is written month first and day second, separated by '/', whatever the
+            // current culture.
+            string[] datePieces = date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture).Split('/');
 
             string dayNum = datePieces[1];
             string dayMonth = datePieces[0];
