@@ -185,6 +185,7 @@ public class SocialTests : EngineTest
         Assert.Equal(0.125f, friend.getCreditsExchangeRate(), 4);
         Assert.Equal(1f, LoadFriend("{\"name\":\"A\"}").getUSDExchangeRate());
         Assert.Equal(0.5f, LoadFriend("{\"userData\":{\"currency\":\"EUR\",\"currency_exchange\":\"20\"}}").getUSDExchangeRate());
+        Assert.Equal("USD", LoadFriend("{\"userData\":{\"gender\":\"male\"}}").getCurrency());
 
         TrackingStore.load(new Dictionary<string, object> { { "level", 30 } });
         Friend me = LoadFriend("{\"tracking\":{\"level\":2}}", true);
@@ -243,7 +244,9 @@ public class SocialTests : EngineTest
         UnityEngine.UI.Image image = panel.AddComponent<UnityEngine.UI.Image>();
         Friend other = LoadFriend("{\"id\":\"55\",\"name\":\"Cy\"}");
         other.getProfilePictureUI(panel.transform);
+        other.getProfilePictureUI(panel.transform);
         Assert.True(EngineHost.RunUntil(() => image.sprite != null));
+        Assert.Single(panel.GetComponentsInChildren<ExternalSprite>());
         Assert.Equal(new Rect(0, 0, 50, 32), image.sprite.rect);
 
         Friend missing = LoadFriend("{\"id\":\"56\"}");
@@ -301,6 +304,11 @@ public class SocialTests : EngineTest
         Assert.Contains("Warning: no_title object field titleis null, cant create object", EngineHost.Log);
         Assert.Null(factory.getRequest("odd_sub"));
         Assert.Contains("Warning: request subtype trade is not valid, returning", EngineHost.Log);
+
+        FreshAssets.Clear();
+        UnityEngine.Object.Destroy(Resources.Load<TextAsset>("weights"));
+        WriteResource("weights.csv", "object,A,C\ninvite_b,,3");
+        Assert.Equal("C", factory.getRequest("invite_b").getTestGroup());
     }
 
     // L16
@@ -309,7 +317,7 @@ public class SocialTests : EngineTest
     {
         SignIn();
         GameActions.getInstance().publishScore(120);
-        GameActions.getInstance().publishAction("campaign_3", "complete");
+        GameActions.getInstance().publishAction("campaign_3", "complete", new Dictionary<string, string> { { "message", "won" } });
         GraphObjectFactory.getInstance().publish("cave_2", "open");
         GraphObjectFactory.getInstance().publish("ball_red", "pop");
         GraphObjectFactory.getInstance().publish("xyz", "pop");
@@ -319,6 +327,7 @@ public class SocialTests : EngineTest
         Assert.Contains("Log: POSTCALL: /me/scores/", EngineHost.Log);
         Assert.Contains("Log: Result: {\"score\":\"120\"}", EngineHost.Log);
         Assert.Contains("Log: POSTCALL: /me/evilisland:complete?level=" + host + "campaign_3", EngineHost.Log);
+        Assert.Contains("Log: Result: {\"message\":\"won\"}", EngineHost.Log);
         Assert.Contains("Log: POSTCALL: /me/evilisland:open?zone=" + host + "cave_2", EngineHost.Log);
         Assert.Contains("Log: POSTCALL: /me/evilisland:pop?ball=" + host + "ball_red", EngineHost.Log);
         Assert.Contains("Warning: Couldnt find object type", EngineHost.Log);

@@ -184,9 +184,9 @@ namespace library.social{
 			if(!SystemParameters.isOnline() ) {
 				return null;
 			}
-			// Rebuilds the loader while no sprite has loaded yet, so repeated calls before loading
-			// finishes each create another child object.
-			if( exSprite == null || (exSprite != null && exSprite.SpriteImage == null ) ) {
+			// Creates the loader child object only once, so repeated calls while the picture is
+			// still loading reuse it; the parent's Image is set once the sprite has loaded.
+			if( exSprite == null ) {
 				string newUrl = url;
 				if( width != 0 && height != 0 )
 				{
@@ -209,7 +209,7 @@ namespace library.social{
 				exSprite.URL = newUrl;
 				newObject.transform.localPosition = new Vector3( .1F, .2F, -.1F );
 			}
-			else
+			else if( exSprite.SpriteImage != null )
 			{
 				UnityEngine.UI.Image dp = parentTrans.gameObject.GetComponent<UnityEngine.UI.Image>();
 				if( dp != null )
@@ -319,7 +319,7 @@ namespace library.social{
 		
 		public string getCurrency()
 		{
-			if (getDataValue("currency") == null)
+			if (string.IsNullOrEmpty(getDataValue("currency")))
 				return "USD";
 			return getDataValue("currency");
 		}
@@ -358,13 +358,13 @@ namespace library.social{
 		}
 		
 		/// <summary>
-		/// The random part is 0 to 254 and is regenerated when it is 0; the type in the high bits
-		/// dominates the ordering.
+		/// The random part is 1 to 254 and is drawn once until resetTieBreaker; the type in the high
+		/// bits dominates the ordering.
 		/// </summary>
 		public int tieBreaker()
 		{
 			if(tie == 0)
-				tie = Random.Range(0, 255);
+				tie = Random.Range(1, 255);
 			
 			return tie + (getType()<<16);
 		}

@@ -228,12 +228,13 @@ namespace library.social {
                 if(weightLine != null) {
                     List<int> weights = new List<int>();
                     int weightTotal = 0;
-                    // Builds running totals over columns A to Z, with missing columns counting as
-                    // 0. Weights A=2, B=0, C=3 give 2, 2, 5, 5 and so on.
+                    // Builds running totals over columns A to Z, with missing or empty columns
+                    // counting as 0. Weights A=2, B=0, C=3 give 2, 2, 5, 5 and so on.
                     for(int i=0; i<NUM_ALPHABET.Length; i++) {
                         int weight = 0;
-                        if(weightLine[NUM_ALPHABET[i].ToString()] != null) {
-                            weight = int.Parse(Convert.ToString(weightLine[NUM_ALPHABET[i].ToString()]));
+                        object weightValue;
+                        if(weightLine.TryGetValue(NUM_ALPHABET[i].ToString(), out weightValue) && !string.IsNullOrEmpty(Convert.ToString(weightValue))) {
+                            weight = int.Parse(Convert.ToString(weightValue));
                         }
 
                         weightTotal += weight;
@@ -334,7 +335,7 @@ namespace library.social {
         /// they contain "campaign" and zones otherwise, and keys starting with 'b' are balls. Any
         /// other key logs a warning and publishes nothing. An empty key throws on the index.
         /// </summary>
-        public void publish(string openGraphKey, string action, string[] objs = null) {
+        public void publish(string openGraphKey, string action, string[] objs = null, Dictionary<string, string> parameters = null) {
             string objType = string.Empty;
 
             //calculate obj type from key
@@ -369,7 +370,7 @@ namespace library.social {
             Debug.Log("call: " + call);
             Debug.Log("-------------------------------");
 
-            FacebookConnect.getInstance().facebookAPICall(call, null);
+            FacebookConnect.getInstance().facebookAPICall(call, parameters);
         }
 
         public void publishScore(Dictionary<string, string> parameters) {

@@ -65,7 +65,7 @@ namespace library.util
 
         public void publishAction(String actionObject, String action, Dictionary<string, string> parameters=null)
         {
-            GraphObjectFactory.getInstance().publish(actionObject, action, null);
+            GraphObjectFactory.getInstance().publish(actionObject, action, null, parameters);
         }
     }
 }
