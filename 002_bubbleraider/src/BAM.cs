@@ -360,6 +360,11 @@ public class BAM : MonoBehaviour
                     Debug.Log(req.loader.error);
                     req.state = RequestState.ERROR;
                 }
+                else if (null == req.loader.assetBundle)
+                {
+                    Debug.LogError ("Missing Data");
+                    req.state = RequestState.ERROR;
+                }
                 else
                 {
                     AssetBundle bundle = req.loader.assetBundle;
@@ -388,6 +393,7 @@ public class BAM : MonoBehaviour
                     bundle.Unload(false);
 
                 }
+                req.loader.Dispose ();
                 break;
             }
 
@@ -457,9 +463,9 @@ public class BAM : MonoBehaviour
                     }
 
                     Debug.Log ("Download Complete: " + req.sourceName);
-                    // Records the current assetVersion whatever version was loaded.
-                    // checkIfBundlesNeeded then treats this bundle as up to date.
-                    PlayerPrefs.SetInt (req.sourceName, assetVersion);
+                    // Records the version that was loaded, so checkIfBundlesNeeded still fetches
+                    // a newer one.
+                    PlayerPrefs.SetInt (req.sourceName, req.bundleVersion >= 0 ? req.bundleVersion : assetVersion);
                     // Only a successful load counts down. A bundle that fails every try leaves
                     // waitingForLoad above zero.
                     if (waitingForLoad > 0)
@@ -470,6 +476,7 @@ public class BAM : MonoBehaviour
                     bundle.Unload(false);
                 }
 
+                req.loader.Dispose ();
                 break;
             }
 
@@ -519,6 +526,7 @@ public class BAM : MonoBehaviour
                     levelDataLoaded = true;
                 }
 
+                req.loader.Dispose ();
                 break;
             }
 
@@ -534,8 +542,8 @@ public class BAM : MonoBehaviour
                     Debug.LogWarning(req.loader.error);
                 } else {
                     String assetVersionText = req.loader.text;
-                    if (!String.IsNullOrEmpty (assetVersionText)) {
-                        int assetVersionInt = int.Parse (assetVersionText);
+                    int assetVersionInt;
+                    if (int.TryParse (assetVersionText, out assetVersionInt)) {
                         PlayerPrefs.SetInt ("assetVersion", assetVersionInt);
                         this.assetVersion = assetVersionInt;
                     }
@@ -563,7 +571,7 @@ public class BAM : MonoBehaviour
                     // load the relic db file
                     Dictionary<string, object> relicdb_dict = (Dictionary<string, object>)jsonSerializer.deserialise(req.loader.text);
                     
-                    if(relicdb_dict.ContainsKey("relic_values")) {
+                    if(null != relicdb_dict && relicdb_dict.ContainsKey("relic_values")) {
                         Debug.Log ("DOWNLOADED RELIC DATA SUCCESSFULLY");
                         Dictionary<string, object> relicData = (Dictionary<string, object>)relicdb_dict["relic_values"];
                         PlayerPrefs.SetInt("relic_exchange_life",  DicHelper.getInt(relicData, "relic_exchange_life", 20));
@@ -573,7 +581,7 @@ public class BAM : MonoBehaviour
                     }
 
                     // Stays null until this file is read, so getDailyBonusData can return null.
-                    if(relicdb_dict.ContainsKey("daily_bonus")) {
+                    if(null != relicdb_dict && relicdb_dict.ContainsKey("daily_bonus")) {
                         DAILY_BONUS_DATA = (Dictionary<string, object>)relicdb_dict["daily_bonus"];
                     }
 
@@ -590,6 +598,8 @@ public class BAM : MonoBehaviour
                 if(req.loader.error != null)
                 {
                     Debug.Log(req.loader.error);
+                } else if (null == req.loader.assetBundle) {
+                    Debug.LogError ("Missing Data");
                 } else {
                     AssetBundle bundle = req.loader.assetBundle;
 
@@ -600,6 +610,7 @@ public class BAM : MonoBehaviour
                     bundle.Unload(false);
                 }
 
+                req.loader.Dispose ();
                 break;
             }
         }
@@ -829,7 +840,7 @@ public class BAM : MonoBehaviour
     public int RELIC_EXCHANGE_LIFE { get { return PlayerPrefs.GetInt ("relic_exchange_life", 20); } }
     public int RELIC_EXCHANGE_BANANA { get { return PlayerPrefs.GetInt ("relic_exchange_banana", 40); } }
     public int RELIC_ADVERT { get { return PlayerPrefs.GetInt ("relic_advert", 1); } }
-    public int RELIC_ZONE { get { return PlayerPrefs.GetInt ("relic_zone", 5); } }
+    public int RELIC_ZONE { get { return PlayerPrefs.GetInt ("relic_zone", 25); } }
 
     public bool IsLevelDataLoaded { get { return levelDataLoaded; } }
 

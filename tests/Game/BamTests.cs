@@ -56,6 +56,13 @@ public class BamTests : EngineTest
         Assert.Equal(3, Count("Log: # : "));
         bam.checkIfBundlesNeeded();
         Assert.Contains("Log: Not Online Cannot Download.", EngineHost.Log);
+
+        // Online, the server answering both files with an error page: the stored version stays and the manifest loads.
+        EngineHost.Reset();
+        content.Serve();
+        content.File("assetVersion.txt", "<html>Error</html>").File("relic_db_values.json", "<html>Error</html>");
+        StartBam();
+        Assert.Equal(7, PlayerPrefs.GetInt("assetVersion"));
     }
 
     [Fact]
@@ -76,6 +83,14 @@ public class BamTests : EngineTest
 
         EngineHost.RunFrames(200, 0.05f);
         Assert.Equal(5, Count("Log: Couldn't open file " + content.Root + "/Android"));
+
+        // A manifest that is no bundle (an error page) is tried five times as well.
+        EngineHost.Reset();
+        content.Serve();
+        content.File("Android", "<html>Error</html>");
+        _ = BAM.Instance;
+        Assert.True(EngineHost.RunUntil(() => Count("Log: Error loading asset!") > 0, 0.05f));
+        Assert.Equal(5, Count("Error: Missing Data"));
     }
 
     [Fact]
@@ -98,12 +113,15 @@ public class BamTests : EngineTest
         Assert.Equal(59, bam.MAX_ZONE);
 
         // All three have a stored version: one of three counted in, (3 + 1 - 3) / 0.03 = 33 percent.
+        // 3000-3909 loads from an older cached version and keeps that version, so it is fetched again later.
+        PlayerPrefs.SetInt("3000-3909", 6);
         bam.loadDownloadedBundles();
         Assert.False(bam.AllDownloadedAssetsReady);
         Assert.Equal(33, bam.getLoadingScreenInfo());
         Assert.True(EngineHost.RunUntil(() => bam.AllDownloadedAssetsReady));
         Assert.Equal(0, bam.getLoadingScreenInfo());
         Assert.Equal(59, bam.MAX_ZONE);
+        Assert.Equal(6, PlayerPrefs.GetInt("3000-3909"));
     }
 
     [Fact]
@@ -133,7 +151,7 @@ public class BamTests : EngineTest
     [Fact]
     public void ZoneIconsLoadAndAreSkippedForTheSameSheetOrABundleNotListed()
     {
-        content.Manifest("3000-3909").Area(3, BamContent.Sheet("zone_icon_30-39", 10));
+        content.Manifest("3000-3909", "5000-5909").Area(3, BamContent.Sheet("zone_icon_30-39", 10)).File("5000-5909", "<html>Error</html>");
         BAM bam = StartBam();
 
         bam.queueZoneIcons(38);
@@ -145,6 +163,12 @@ public class BamTests : EngineTest
         EngineHost.RunFrames(5);
         Assert.Equal(1, Count("Log: Bundle String: 3000-3909"));
         Assert.Contains("Log: Asset Bundle - Not Downloaded: 4000-4909", EngineHost.Log);
+        Assert.Equal("zone_icon_30-39_0", bam.getZoneIcons()[0].name);
+
+        // A zone bundle that is no bundle leaves the icons, and the next queued load still runs.
+        bam.queueZoneIcons(58);
+        bam.checkIfBundlesNeeded();
+        Assert.True(EngineHost.RunUntil(() => PlayerPrefs.HasKey("3000-3909")));
         Assert.Equal("zone_icon_30-39_0", bam.getZoneIcons()[0].name);
     }
 

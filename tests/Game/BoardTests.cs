@@ -54,6 +54,15 @@ public class BoardTests : EngineTest
         Assert.Equal("left", SpriteOf("ContainerLeft").name);
         Assert.Equal("right", SpriteOf("ContainerRight").name);
         Assert.Equal("top", SpriteOf("TopWall").name);
+
+        // With fewer than three container sprites the walls stay bare and the board is still laid out.
+        EngineHost.Reset();
+        string bundle = Path.Combine(GameScene.Cdn(ResourcesFolder), "30000-30909");
+        File.WriteAllText(bundle, File.ReadAllText(bundle).Replace(@", ""right""", ""));
+        world = GameScene.Build(zone: 30);
+        world.level = 30001;
+        Assert.True(EngineHost.RunUntil(() => world.gameplayState == GameWorld.GameState.AIMING));
+        Assert.Null(SpriteOf("TopWall"));
     }
 
     [Fact]

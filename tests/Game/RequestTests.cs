@@ -84,6 +84,12 @@ public class RequestTests : EngineTest
         manager.sendRequestItem("gift_life", new List<Friend> { dee }, null, false);
         Assert.Equal((true, 1), Answer());
         Assert.False(dee.hasGifted());
+
+        // Nothing is marked while the dialog is open, so cancelling it leaves Dee free to be sent one.
+        manager.sendRequestItem("gift_life", new List<Friend> { dee });
+        Assert.False(dee.hasGifted());
+        manager.handleResponse(new Dictionary<string, object> { { "cancelled", true } });
+        Assert.True(dee.canGift());
     }
 
     [Fact]

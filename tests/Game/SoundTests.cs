@@ -92,5 +92,12 @@ public class SoundTests : EngineTest
         sfx.ResumeAllAudio();
         Assert.True(music.isPlaying);
         Assert.Equal("music_game", music.clip.name);
+
+        // Muted during a fade: the next clip comes in silent.
+        sfx.PlayBackgroundFile("music_intromenu", true);
+        EngineHost.RunFrames(20);
+        sfx.muteBackgroundMusic(true);
+        EngineHost.RunFrames(120);
+        Assert.Equal(("music_intromenu", 0f), (music.clip.name, music.volume));
     }
 }

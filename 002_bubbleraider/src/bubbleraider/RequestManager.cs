@@ -168,9 +168,10 @@ namespace bubbleraider
                 if (contents is null)
                 {
                     Debug.LogError("gift list had null contents");
+                    contents = new Dictionary<string, object>();
                 }
 
-                // Logging does not stop the loop, so null contents still reach this foreach.
+                // Null contents reach this foreach as an empty map, so the callback gets an empty list.
                 foreach (var recItem in contents)
                 {
                     Dictionary<string, object> item = (Dictionary<string, object>)contents[recItem.Key];
@@ -287,12 +288,8 @@ namespace bubbleraider
                 }
                 else
                 {
-                    // A cancel still counts as sent when recipients were set before the dialog,
-                    // which is the state showRequestWindow leaves.
-                    if (currentRecipients != null)
-                        this.requestSentComplete = true;
-                    else
-                        this.requestSentComplete = false;
+                    // A cancel never counts as sent.
+                    this.requestSentComplete = false;
 
                     this.clearCurrentRequest();
                     this.sentInvCallback(false, 0);
@@ -528,9 +525,8 @@ namespace bubbleraider
                     validRecipients = validUsers.ToArray();
                 }
 
-                // Friends are marked before the dialog opens, so a cancelled dialog still leaves
-                // them marked.
-                this.markingFriends(validRecipients);
+                // Friends are marked by handleResponse once the dialog reports them sent, so a
+                // cancelled dialog leaves them unmarked.
 
             }
 

@@ -235,7 +235,8 @@ namespace bubbleraider
                 if (fadeIn)
                 {
 
-                    if (this.backgroundMusic.volume < BACKGROUND_VOLUME)
+                    // Muted music stays silent; unmuting sets the full volume and ends the fade.
+                    if (this.backgroundMusic.volume < BACKGROUND_VOLUME && !this.mutebackground)
                     {
                         this.backgroundMusic.volume += BACKGROUND_FADE_RATE * Time.deltaTime;
                     }

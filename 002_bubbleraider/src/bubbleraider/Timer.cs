@@ -17,6 +17,9 @@ public class Timer
 
     public int now = 0;
 
+    // realtimeSinceStartup when now was stored.
+    private float nowStoredAt = 0;
+
 	// Use this for initialization	
     public Timer()
     {
@@ -43,6 +46,7 @@ public class Timer
         {
             // Server time in whole seconds, stored when the server data holds a "now" key.
             now = System.Convert.ToInt32(timeData["now"]);
+            nowStoredAt = UnityEngine.Time.realtimeSinceStartup;
         }
     }
 
@@ -63,9 +67,8 @@ public class Timer
     //
     private int getServerTime()
     {
-        // Adds the seconds since app start, so the time is only correct if now was set when the
-        // app started.
-        return this.now + (int)UnityEngine.Time.realtimeSinceStartup;
+        // Adds the whole seconds since now was stored.
+        return this.now + (int)(UnityEngine.Time.realtimeSinceStartup - nowStoredAt);
     }
 
     public int getTime()

@@ -314,8 +314,8 @@ namespace bubbleraider.level
 			else
 			{
 				Sprite[] panelSprites = BAM.Instance.getLevelContainers();
-				// If fewer than three sprites come back, the walls keep empty renderers. The
-				// top-wall scaling below then reads sprite.bounds from a null sprite.
+				// If fewer than three sprites come back, the walls keep empty renderers and the
+				// top-wall scaling below is skipped.
 				if (panelSprites != null && panelSprites.Length > 2)
 				{
 					leftContainerRendererr.sprite = panelSprites[1];
@@ -345,10 +345,13 @@ namespace bubbleraider.level
 
 
 
-			float containerScale = widthOfContainer.magnitude / containerTop.GetComponent<SpriteRenderer> ().sprite.bounds.size.x;
-			// The extra 1.15 widens the top piece beyond the gap, presumably so it overlaps both
-			// side walls.
-			containerTop.transform.localScale = new Vector3 (containerScale * 1.15f ,containerTop.transform.localScale.y, containerTop.transform.localScale.z);
+			if (topContainerRenderer.sprite != null)
+			{
+				float containerScale = widthOfContainer.magnitude / containerTop.GetComponent<SpriteRenderer> ().sprite.bounds.size.x;
+				// The extra 1.15 widens the top piece beyond the gap, presumably so it overlaps both
+				// side walls.
+				containerTop.transform.localScale = new Vector3 (containerScale * 1.15f ,containerTop.transform.localScale.y, containerTop.transform.localScale.z);
+			}
 
 			//adjust the width of the top to match, and attach the bottom line to the gun position
 

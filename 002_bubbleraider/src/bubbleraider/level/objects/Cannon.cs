@@ -219,14 +219,14 @@ namespace bubbleraider.level.objects
 		{
 			if(InputHandler.GetTouchUp(0))
 			{
+				// Reset here so the next press runs the first-touch checks again.
+				firstTouch = true;
+
 				if(gameWorld.gameplayState == GameWorld.GameState.WAITING || gameWorld.gameplayState == GameWorld.GameState.OUTRO)
 				{
 					return;
 				}
 				
-				// Reset here so the next press runs the first-touch checks again.
-				firstTouch = true;
-
 				if(!gameWorld.CheckIfPaused())
 				{
 					if(!touchUIButton)
