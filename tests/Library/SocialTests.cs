@@ -207,13 +207,15 @@ public class SocialTests : EngineTest
 
         friend.markGifted();
         friend.markInvited();
-        Assert.Equal((int)GameHandler.getWallTime(), TrackingStore.getCounter("friend_action_gift_77"));
+        Assert.Equal((int)GameHandler.getWallTime(false), TrackingStore.getCounter("friend_action_gift_77"));
         Assert.True(friend.hasGifted() && friend.hasInvited());
         Assert.False(friend.hasRequested());
         Assert.False(friend.canGift());
         Assert.False(friend.canInvite());
         Assert.True(friend.canRequest());
         Assert.False(LoadFriend("{\"id\":\"77\"}").canGift());
+        GameHandler.setLoadTime(100100, false); // the next session, 100 seconds on
+        Assert.False(friend.canGift());
 
         EngineHost.Step(86400);
         Assert.True(friend.canGift() && friend.canInvite());

@@ -65,7 +65,7 @@ public class SysTests : EngineTest
         GameHandler.setLoadTime(5000);
         EngineHost.Step(2);
         Assert.Equal(7u, GameHandler.getWallTime(false));
-        Assert.Equal(5002u, GameHandler.getWallTime());
+        Assert.Equal(7000u, GameHandler.getWallTime());
         GameHandler.setLoadTime(9, false);
         Assert.Equal(11u, GameHandler.getWallTime(false));
 

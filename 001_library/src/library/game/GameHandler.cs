@@ -227,10 +227,10 @@ namespace library.game
 		
 		public static uint getWallTime(bool asMillis = true)
 		{
-			// The result is load seconds times 1000 plus PDTime seconds. The two terms are not in
-			// the same unit, and the uint cast wraps on overflow.
+			// In milliseconds the result is load seconds times 1000 plus PDTime milliseconds; the
+			// uint cast wraps on overflow.
 			if (asMillis)
-				return (uint)(loadTime * 1000 + library.util.PDTime.getTime(PDTime.TIME_SECONDS));
+				return (uint)(loadTime * 1000 + library.util.PDTime.getTime(PDTime.TIME_MILLISECONDS));
 			
 			return (uint)(loadTime + library.util.PDTime.getTime(PDTime.TIME_SECONDS));
 		}

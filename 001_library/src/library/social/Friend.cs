@@ -378,7 +378,7 @@ namespace library.social{
 			if (getType() != Friend.TYPE_NONPLAYER)
 				return false;
 			
-			long past = GameHandler.getWallTime() - timeInvited();
+			long past = GameHandler.getWallTime(false) - timeInvited();
 			
 			if (past < cooldown)
 				return false;
@@ -410,8 +410,8 @@ namespace library.social{
 		{
 			// The invite time is kept only in memory, while "last_invite" is saved globally, so
 			// per-friend invite cooldowns reset when the object is rebuilt.
-			timeInvitedVal = (int) GameHandler.getWallTime(true);
-			TrackingStore.setCounter("last_invite", (int) GameHandler.getWallTime(), false);
+			timeInvitedVal = (int) GameHandler.getWallTime(false);
+			TrackingStore.setCounter("last_invite", (int) GameHandler.getWallTime(false), false);
 		}
 		
 		public bool hasInvited()
@@ -463,7 +463,7 @@ namespace library.social{
 		{
 			// The key includes the Facebook id, e.g. "friend_action_gift_123"; friends with a null
 			// id share one key.
-			TrackingStore.setCounter("friend_action_" + action + '_' + this.facebookId(), (int)GameHandler.getWallTime(), false);
+			TrackingStore.setCounter("friend_action_" + action + '_' + this.facebookId(), (int)GameHandler.getWallTime(false), false);
 			
 		}
 		
@@ -478,7 +478,7 @@ namespace library.social{
 		/// </summary>
 		public bool canPerformAction(string action, int cooldown = 86400)
 		{
-			return (GameHandler.getWallTime() - this.getActionTime(action) >= cooldown);
+			return (GameHandler.getWallTime(false) - this.getActionTime(action) >= cooldown);
 		}
 		
 		public bool hasPerformedAction(string action)
