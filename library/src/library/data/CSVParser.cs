@@ -27,7 +27,7 @@ namespace library.data
 			if (n > 0)
 			{
 				// A single-character value is never unquoted, since n must exceed 1.
-				if (n > 1 && str.Substring(0,1) == "\"".ToString() && str.Substring(n-1, 1) == "\"".ToString())
+				if (n > 1 && str.Substring(0,1) == "\"" && str.Substring(n-1, 1) == "\"")
 				{
 					str = str.Substring(1, n - 2);
 				}
