@@ -85,7 +85,7 @@ public class AssetLoader {
 	private IList<AssetRequest> queue;        // requests waiting in queue
 	private IList<AssetRequest> working;        // request in a worker
 	private IList<AssetRequest> completed;    // completed requests
-	private int _maxWorkers = MAX_RETRIES;						// maximum to run in "parallel", Unity does not do proper threading for coroutines
+	private int _maxWorkers = 8;						// maximum to run in "parallel", Unity does not do proper threading for coroutines
 	private bool error;                       // loading error state
 	private string bundleContentPath = string.Empty;  // streaming assets bundle root path
 
