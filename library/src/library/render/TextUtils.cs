@@ -82,18 +82,16 @@ namespace library.render {
 				hours = (int)Mathf.Floor((float)(minutes / 60));
 				minutes = (int)Mathf.Round((float)(minutes % 60));
 			}
-			// These names do not match their contents: minutesStr holds hours, secondsStr minutes
-			// and hoursStr seconds, giving hours:minutes:seconds, for example 3725 seconds gives
-			// 01:02:05.
-			string minutesStr = padNumber(hours, 2, "0");
-			string secondsStr = padNumber(minutes, 2, "0");
-			string hoursStr = padNumber(seconds, 2, "0");
+			// The result is hours:minutes:seconds, for example 3725 seconds gives 01:02:05.
+			string hoursStr = padNumber(hours, 2, "0");
+			string minutesStr = padNumber(minutes, 2, "0");
+			string secondsStr = padNumber(seconds, 2, "0");
 
 			if (!useHours) {
 				// Without hours any hours are dropped, so 3725 seconds gives 02:05.
-				return secondsStr + ':' + hoursStr;
+				return minutesStr + ':' + secondsStr;
 			} else {
-				return minutesStr + ':' + secondsStr + ':' + hoursStr;
+				return hoursStr + ':' + minutesStr + ':' + secondsStr;
 			}
 		}
 
