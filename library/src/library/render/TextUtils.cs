@@ -34,8 +34,8 @@ namespace library.render {
 		{
 			// Only the first two letters are used, so the locale must be at least two characters
 			// long.
-			string append2 = locale.Substring(0, 2);
-			switch (append2) {
+			string languageCode = locale.Substring(0, 2);
+			switch (languageCode) {
 			case "fr":
 				thousandSeperator = " ";
 				decimalSeperator = ",";
