@@ -214,13 +214,13 @@ namespace library.render {
 				}
 			}
 			
-			int days2 =(int)Mathf.Floor((float) (sec / 86400)); 
+			int dayCount =(int)Mathf.Floor((float) (sec / 86400)); 
 			
-			if (days2 < 30) {
-				if (days2 < 2  && hrs % 24  != 0) {
-					return days2 + day + padding + hrs % 24 + (hrs % 24 == 1 ? hour : hours);
+			if (dayCount < 30) {
+				if (dayCount < 2  && hrs % 24  != 0) {
+					return dayCount + day + padding + hrs % 24 + (hrs % 24 == 1 ? hour : hours);
 				} else {
-					return days2 + days;
+					return dayCount + days;
 				}
 			}
 			
