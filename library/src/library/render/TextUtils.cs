@@ -293,20 +293,20 @@ namespace library.render {
 		 * maximum decimal places are 2.
 		 */
 		public static string formatInt(int num) {
-			StringBuilder neww = new StringBuilder();
+			StringBuilder digits = new StringBuilder();
 			StringBuilder word = new StringBuilder();
 			bool neg = num < 0;
 			if(neg) {
 				// int.MinValue stays negative when negated.
 				num = -num;
 			}
-			neww.Append(num);
-			for(int i=0; i<neww.Length; i++) {
-				string letter = neww.ToString().Substring(i,1);
-				int tempLen = neww.Length - i;
+			digits.Append(num);
+			for(int i=0; i<digits.Length; i++) {
+				string letter = digits.ToString().Substring(i,1);
+				int tempLen = digits.Length - i;
 				// A separator goes before each digit whose remaining count is a multiple of three,
 				// except the first, for example 1234567 gives 1,234,567.
-				if(tempLen % 3 == 0 && tempLen != neww.Length) {
+				if(tempLen % 3 == 0 && tempLen != digits.Length) {
 					word.Append(thousandSeperator);
 				}
 				word.Append(letter);
