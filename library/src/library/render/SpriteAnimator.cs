@@ -73,7 +73,7 @@ namespace library.render
 			for(int a=0;a<textureList.Count;a++){
 				Dictionary<string,System.Object> textureData = textureList[a];
 				
-				string spriteName = (string)textureData.getString("filename");		
+				string spriteName = textureData.getString("filename");		
 				spriteName = spriteName.Replace(".png",string.Empty);
 				
 				string[] spliced = spriteName.Split('_');

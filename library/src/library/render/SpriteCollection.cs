@@ -272,7 +272,7 @@ namespace library.render
 			// equality, which sends it to the rebuild branch.
 			if (spriteDict.ContainsKey(name) && spriteDict[name] != null)
 			{
-				return (Sprite)spriteDict[name];
+				return spriteDict[name];
 			}
 			else if (spriteDict[name] == null)
 			{

@@ -275,7 +275,7 @@ namespace library.render {
 				padLen--;
 				sb.Append('-');
 			}
-			string str = (string)number.ToString();
+			string str = number.ToString();
 			padLen -= str.Length;
 			
 			while(padLen > 0)

@@ -332,10 +332,10 @@ namespace library.util
             float minuteLeft = hourLeft % minMillis;
 
             outTime.Weeks = (Mathf.FloorToInt((float)(millis / weekMillis)));
-            outTime.Days = (Mathf.FloorToInt((float)weekLeft / dayMillis));
-            outTime.Hours = (Mathf.FloorToInt((float)dayLeft / hourMillis));
-            outTime.Minutes = (Mathf.FloorToInt((float)hourLeft / minMillis));
-            outTime.Seconds = (Mathf.FloorToInt((float)minuteLeft / secMillis));
+            outTime.Days = (Mathf.FloorToInt(weekLeft / dayMillis));
+            outTime.Hours = (Mathf.FloorToInt(dayLeft / hourMillis));
+            outTime.Minutes = (Mathf.FloorToInt(hourLeft / minMillis));
+            outTime.Seconds = (Mathf.FloorToInt(minuteLeft / secMillis));
             outTime.TotalMillis = millis;
 
             return outTime;
