@@ -48,8 +48,7 @@ namespace library.util
         public static double getUnixTime()
         {
             DateTime epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            var result = (DateTime.UtcNow - epochStart).TotalMilliseconds;
-            return result;
+            return (DateTime.UtcNow - epochStart).TotalMilliseconds;
         }
 
         public static float getRealTime()
@@ -312,8 +311,7 @@ namespace library.util
                 dateStr = dayNum + "/" + dayMonth;
             }
             // The time part uses the current culture's short time format.
-            string day = dateStr + " " + date.ToShortTimeString();
-            return day;
+            return dateStr + " " + date.ToShortTimeString();
         }
     
 
