@@ -120,8 +120,8 @@ namespace library.util
             {
                 return;
             }
-            string message2 = Logger.buildMessage(message);
-            Logger.writeMessage(message2, Logger.Level.DEBUG);
+            string line = Logger.buildMessage(message);
+            Logger.writeMessage(line, Logger.Level.DEBUG);
 
         }
         /// <summary>
@@ -145,8 +145,8 @@ namespace library.util
             {
                 return;
             }
-            string message2 = Logger.buildMessage(message);
-            Logger.writeMessage(message2, Logger.Level.INFO);
+            string line = Logger.buildMessage(message);
+            Logger.writeMessage(line, Logger.Level.INFO);
         }
         /// <summary>
         /// Warn the specified message
@@ -202,8 +202,8 @@ namespace library.util
             {
                 return;
             }
-            string message2 = Logger.buildMessage(message);
-            Logger.writeMessage(message2, Logger.Level.ERROR);
+            string line = Logger.buildMessage(message);
+            Logger.writeMessage(line, Logger.Level.ERROR);
         }
         /// <summary>
         /// Wtf the specified message
@@ -227,8 +227,8 @@ namespace library.util
             {
                 return;
             }
-            string message2 = Logger.buildMessage(message);
-            Logger.writeMessage(message2, Logger.Level.FATAL);
+            string line = Logger.buildMessage(message);
+            Logger.writeMessage(line, Logger.Level.FATAL);
             // Pauses the editor after the message is written, so the message is visible when play
             // stops.
             Debug.Break();
