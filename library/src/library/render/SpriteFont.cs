@@ -118,16 +118,16 @@ namespace library.render {
 				
 				//add in the comma
 				if(valueString.Length-3 == i && comma){
-					GameObject x = new GameObject("value_,");
-					x.transform.parent = parent;
-					SpriteRenderer xSprite = x.AddComponent<SpriteRenderer>();
-					xSprite.sprite = spriteCollection.GetSprite("score_comma::1");
+					GameObject commaText = new GameObject("value_,");
+					commaText.transform.parent = parent;
+					SpriteRenderer commaSprite = commaText.AddComponent<SpriteRenderer>();
+					commaSprite.sprite = spriteCollection.GetSprite("score_comma::1");
 					
 					// The comma is centred 0.06 below the bottom of the digit row.
-					x.transform.localPosition = new Vector3(number.transform.localPosition.x-0.01f,number.transform.localPosition.y-numberSprite.sprite.bounds.size.y/2.0f*localscale-0.06f,0f);
+					commaText.transform.localPosition = new Vector3(number.transform.localPosition.x-0.01f,number.transform.localPosition.y-numberSprite.sprite.bounds.size.y/2.0f*localscale-0.06f,0f);
 
-					spriteContainer.Add(x);
-					row.Add(x);
+					spriteContainer.Add(commaText);
+					row.Add(commaText);
 				}
 			}
 			
