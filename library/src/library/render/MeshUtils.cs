@@ -93,13 +93,13 @@ namespace library.render
 			uvs[0] = new Vector2(0.5f,0.5f);
 			
 			//how many degrees per iteration?
-			float pulseRate = 360/(len-1);
+			float degreesPerStep = 360/(len-1);
 			
 			//calc vertices in a circle formation
 			for(int i=1;i<len;i++)
 			{
 				//direction on the unit circle, -1...1; the rim vertex sits at the radius
-				Vector3 rim = Quaternion.AngleAxis(pulseRate*(i-1),Vector3.back) * Vector3.up;
+				Vector3 rim = Quaternion.AngleAxis(degreesPerStep*(i-1),Vector3.back) * Vector3.up;
 				vertices[i] = rim * radius;
 				// Maps the unit circle to a UV disc centered at 0.5,0.5 with radius 0.5.
 				uvs[i] = new Vector2(0.5f+(rim.x/2.0f),0.5f+(rim.y/2.0f));
