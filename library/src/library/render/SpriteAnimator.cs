@@ -182,20 +182,20 @@ namespace library.render
 			if (PlayingAnimations.ContainsKey (uid)) {
 				// Increments before reading, so the first call returns the second frame.
 				PlayingAnimations[uid].currentFrameIdx++;
-				int currFrameIdx = PlayingAnimations[uid].getFrameByIdx(playingAnimations[uid].currentFrameIdx);
+				int currFrame = PlayingAnimations[uid].getFrameByIdx(playingAnimations[uid].currentFrameIdx);
 				
 				// -2 means past the end: normal animations loop to frame 0, while any type
 				// containing "death" holds its last frame.
-				if(currFrameIdx == -2){
+				if(currFrame == -2){
 					if(!animType.Contains("death")){
 						playingAnimations[uid].currentFrameIdx = 0;
-						currFrameIdx = PlayingAnimations[uid].getFrameByIdx(playingAnimations[uid].currentFrameIdx);
+						currFrame = PlayingAnimations[uid].getFrameByIdx(playingAnimations[uid].currentFrameIdx);
 					} else {
-						currFrameIdx = PlayingAnimations[uid].getFrameByIdx(PlayingAnimations[uid].getFrameCount()-1);
+						currFrame = PlayingAnimations[uid].getFrameByIdx(PlayingAnimations[uid].getFrameCount()-1);
 					}
 				}
 
-				return currFrameIdx;
+				return currFrame;
 			}else {
 				// -1 means the uid has no playing animation.
 				return -1;
