@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System;
 using System.Globalization;
-using System.Runtime.InteropServices;
 
 namespace library.render {
 	/// <summary>
@@ -528,7 +527,7 @@ namespace library.render {
 
 		//isOverrideLang - wether or not you want to use system lang or override it
 		//overideLanguage - set the language return value
-		public static string getLocale([Optional, DefaultParameterValue(false)] bool isOverrideLang, [Optional, DefaultParameterValue(SystemLanguage.Unknown)] SystemLanguage overideLanguge)
+		public static string getLocale(bool isOverrideLang = false, SystemLanguage overideLanguge = SystemLanguage.Unknown)
 		{
 			SystemLanguage currentLang = Application.systemLanguage;
 
