@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System;
 using System.Globalization;
-using System.Runtime.InteropServices;
 
 namespace library.render {
 	/// <summary>
@@ -34,8 +33,8 @@ namespace library.render {
 		{
 			// Only the first two letters are used, so the locale must be at least two characters
 			// long.
-			string append2 = locale.Substring(0, 2);
-			switch (append2) {
+			string languageCode = locale.Substring(0, 2);
+			switch (languageCode) {
 			case "fr":
 				thousandSeperator = " ";
 				decimalSeperator = ",";
@@ -82,18 +81,16 @@ namespace library.render {
 				hours = (int)Mathf.Floor((float)(minutes / 60));
 				minutes = (int)Mathf.Round((float)(minutes % 60));
 			}
-			// These names do not match their contents: minutesStr holds hours, secondsStr minutes
-			// and hoursStr seconds, giving hours:minutes:seconds, for example 3725 seconds gives
-			// 01:02:05.
-			string minutesStr = padNumber(hours, 2, "0");
-			string secondsStr = padNumber(minutes, 2, "0");
-			string hoursStr = padNumber(seconds, 2, "0");
+			// The result is hours:minutes:seconds, for example 3725 seconds gives 01:02:05.
+			string hoursStr = padNumber(hours, 2, "0");
+			string minutesStr = padNumber(minutes, 2, "0");
+			string secondsStr = padNumber(seconds, 2, "0");
 
 			if (!useHours) {
 				// Without hours any hours are dropped, so 3725 seconds gives 02:05.
-				return secondsStr + ':' + hoursStr;
+				return minutesStr + ':' + secondsStr;
 			} else {
-				return minutesStr + ':' + secondsStr + ':' + hoursStr;
+				return hoursStr + ':' + minutesStr + ':' + secondsStr;
 			}
 		}
 
@@ -216,13 +213,13 @@ namespace library.render {
 				}
 			}
 			
-			int days2 =(int)Mathf.Floor((float) (sec / 86400)); 
+			int dayCount =(int)Mathf.Floor((float) (sec / 86400)); 
 			
-			if (days2 < 30) {
-				if (days2 < 2  && hrs % 24  != 0) {
-					return days2 + day + padding + hrs % 24 + (hrs % 24 == 1 ? hour : hours);
+			if (dayCount < 30) {
+				if (dayCount < 2  && hrs % 24  != 0) {
+					return dayCount + day + padding + hrs % 24 + (hrs % 24 == 1 ? hour : hours);
 				} else {
-					return days2 + days;
+					return dayCount + days;
 				}
 			}
 			
@@ -277,7 +274,7 @@ namespace library.render {
 				padLen--;
 				sb.Append('-');
 			}
-			string str = (string)number.ToString();
+			string str = number.ToString();
 			padLen -= str.Length;
 			
 			while(padLen > 0)
@@ -295,20 +292,20 @@ namespace library.render {
 		 * maximum decimal places are 2.
 		 */
 		public static string formatInt(int num) {
-			StringBuilder neww = new StringBuilder();
+			StringBuilder digits = new StringBuilder();
 			StringBuilder word = new StringBuilder();
 			bool neg = num < 0;
 			if(neg) {
 				// int.MinValue stays negative when negated.
 				num = -num;
 			}
-			neww.Append(num);
-			for(int i=0; i<neww.Length; i++) {
-				string letter = neww.ToString().Substring(i,1);
-				int tempLen = neww.Length - i;
+			digits.Append(num);
+			for(int i=0; i<digits.Length; i++) {
+				string letter = digits.ToString().Substring(i,1);
+				int tempLen = digits.Length - i;
 				// A separator goes before each digit whose remaining count is a multiple of three,
 				// except the first, for example 1234567 gives 1,234,567.
-				if(tempLen % 3 == 0 && tempLen != neww.Length) {
+				if(tempLen % 3 == 0 && tempLen != digits.Length) {
 					word.Append(thousandSeperator);
 				}
 				word.Append(letter);
@@ -530,7 +527,7 @@ namespace library.render {
 
 		//isOverrideLang - wether or not you want to use system lang or override it
 		//overideLanguage - set the language return value
-		public static string getLocale([Optional, DefaultParameterValue(false)] bool isOverrideLang, [Optional, DefaultParameterValue(SystemLanguage.Unknown)] SystemLanguage overideLanguge)
+		public static string getLocale(bool isOverrideLang = false, SystemLanguage overideLanguge = SystemLanguage.Unknown)
 		{
 			SystemLanguage currentLang = Application.systemLanguage;
 

@@ -48,8 +48,7 @@ namespace library.util
         public static double getUnixTime()
         {
             DateTime epochStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            var result = (DateTime.UtcNow - epochStart).TotalMilliseconds;
-            return result;
+            return (DateTime.UtcNow - epochStart).TotalMilliseconds;
         }
 
         public static float getRealTime()
@@ -312,8 +311,7 @@ namespace library.util
                 dateStr = dayNum + "/" + dayMonth;
             }
             // The time part uses the current culture's short time format.
-            string day = dateStr + " " + date.ToShortTimeString();
-            return day;
+            return dateStr + " " + date.ToShortTimeString();
         }
     
 
@@ -332,10 +330,10 @@ namespace library.util
             float minuteLeft = hourLeft % minMillis;
 
             outTime.Weeks = (Mathf.FloorToInt((float)(millis / weekMillis)));
-            outTime.Days = (Mathf.FloorToInt((float)weekLeft / dayMillis));
-            outTime.Hours = (Mathf.FloorToInt((float)dayLeft / hourMillis));
-            outTime.Minutes = (Mathf.FloorToInt((float)hourLeft / minMillis));
-            outTime.Seconds = (Mathf.FloorToInt((float)minuteLeft / secMillis));
+            outTime.Days = (Mathf.FloorToInt(weekLeft / dayMillis));
+            outTime.Hours = (Mathf.FloorToInt(dayLeft / hourMillis));
+            outTime.Minutes = (Mathf.FloorToInt(hourLeft / minMillis));
+            outTime.Seconds = (Mathf.FloorToInt(minuteLeft / secMillis));
             outTime.TotalMillis = millis;
 
             return outTime;
