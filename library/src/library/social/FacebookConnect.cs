@@ -284,9 +284,9 @@ namespace library.social
 		{
 			if(result != null) 
 			{
-				// If the result cannot be cast, resultDictionary is null and the ContainsKey call
-				// throws.
-				IDictionary<string, object> resultDictionary = result.ResultDictionary as IDictionary<string, object>;			
+				// A result without a dictionary leaves resultDictionary null, and the ContainsKey
+				// call throws.
+				IDictionary<string, object> resultDictionary = result.ResultDictionary;			
 				if(resultDictionary.ContainsKey("data"))
 				{
 					// Serialise the Result into a Friends Dictionary!
