@@ -98,9 +98,7 @@ namespace bubbleraider
         public Dictionary<string, object> createFakeRequest()
         {
 
-            Dictionary<string, object> dd;
-
-            return dd = new Dictionary<string, object>();
+            return new Dictionary<string, object>();
 
         }
 
