@@ -349,21 +349,21 @@ namespace bubbleraider
 
                             // currentRequest is cleared on cancel, so lastRequest keeps the
                             // request type for later marking.
-                            var jsonData = currentRequest;
+                            var request = currentRequest;
 
-                            if (jsonData == null)
+                            if (request == null)
                             {
-                                jsonData = lastRequest;
+                                request = lastRequest;
                             }
 
-                            if (jsonData != null)
+                            if (request != null)
                             {
-                                if (jsonData.getType() == RequestItem.TYPE_GIFT)
+                                if (request.getType() == RequestItem.TYPE_GIFT)
                                 {
                                     Debug.Log("marking " + friend.fullName() + " as gifted");
                                     friend.markGifted();
                                 }
-                                else if (jsonData.getType() == RequestItem.TYPE_REQUEST)
+                                else if (request.getType() == RequestItem.TYPE_REQUEST)
                                 {
                                     Debug.Log("marking " + friend.fullName() + " as requested");
                                     friend.markRequested();
@@ -487,7 +487,7 @@ namespace bubbleraider
         {
 
             //copy data to local vars
-            var jsonData = this.currentRequest;
+            var request = this.currentRequest;
             var title = this.currentTitle;
             var userIds = currentRecipients;
 
@@ -537,14 +537,14 @@ namespace bubbleraider
                 Debug.Log("--- creating new gift ---");
                 Debug.Log("window title: " + title);
                 Debug.Log("--------------------------");
-                Debug.Log("* Message: " + jsonData.getMessage());
+                Debug.Log("* Message: " + request.getMessage());
                 Debug.Log("* Title: " + title);
                 Debug.Log("* User: " + userIds);
-                Debug.Log("* Data: " + jsonData.getEncodedData());
+                Debug.Log("* Data: " + request.getEncodedData());
                 Debug.Log("* WindowTitle: " + title);
-                Debug.Log("* OpenGraphId: " + jsonData.getOpenGrapId());
+                Debug.Log("* OpenGraphId: " + request.getOpenGrapId());
 
-                FacebookConnect.getInstance().appRequest(jsonData.getMessage(), jsonData.getOpenGrapId(), validRecipients, jsonData.getEncodedData(), title, jsonData.getAction(), this.handleResponse);
+                FacebookConnect.getInstance().appRequest(request.getMessage(), request.getOpenGrapId(), validRecipients, request.getEncodedData(), title, request.getAction(), this.handleResponse);
             }
             catch (UnityException ex)
             {
@@ -575,11 +575,11 @@ namespace bubbleraider
         public bool sendInvite(string windowTitle, string text, string user = "", bool markOnComplete = true)
         {
             // Invites carry no object data, only type, message and window title.
-            var jsonData = new RequestItem();
-            jsonData.setType(RequestItem.TYPE_INVITE);
-            jsonData.setMessage(text);
-            jsonData.setWindowTitle(windowTitle);
-            return this.sendRequest(jsonData, windowTitle, user, markOnComplete);
+            var request = new RequestItem();
+            request.setType(RequestItem.TYPE_INVITE);
+            request.setMessage(text);
+            request.setWindowTitle(windowTitle);
+            return this.sendRequest(request, windowTitle, user, markOnComplete);
 
         }
 
