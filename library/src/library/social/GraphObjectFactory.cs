@@ -293,24 +293,24 @@ namespace library.social {
         /// game_object_id, 5 quantity. Reordering that row changes what these calls read.
         /// </summary>
         public RequestItem getRequest(string key, Dictionary<string, object> _params=null) {
-            Dictionary<string, object> params_getObject = getObject(key, _params);
-            if(params_getObject == null) {
+            Dictionary<string, object> fields = getObject(key, _params);
+            if(fields == null) {
                 return null;
             }
             RequestItem request = new RequestItem();
-            request.setMessage(Convert.ToString(params_getObject[VALID_FIELDS[OBJECT_TYPE_REQUEST][2]]));
+            request.setMessage(Convert.ToString(fields[VALID_FIELDS[OBJECT_TYPE_REQUEST][2]]));
             // Throws if the id or quantity is not an integer string, including the empty string
             // given to an optional field.
-            request.setObjectId(int.Parse(Convert.ToString(params_getObject[VALID_FIELDS[OBJECT_TYPE_REQUEST][4]])));
-            request.setObjectQuantity(int.Parse(Convert.ToString(params_getObject[VALID_FIELDS[OBJECT_TYPE_REQUEST][5]])));
-            request.setWindowTitle(Convert.ToString(params_getObject[VALID_FIELDS[OBJECT_TYPE_REQUEST][1]]));
+            request.setObjectId(int.Parse(Convert.ToString(fields[VALID_FIELDS[OBJECT_TYPE_REQUEST][4]])));
+            request.setObjectQuantity(int.Parse(Convert.ToString(fields[VALID_FIELDS[OBJECT_TYPE_REQUEST][5]])));
+            request.setWindowTitle(Convert.ToString(fields[VALID_FIELDS[OBJECT_TYPE_REQUEST][1]]));
 
-            request.setOpenGraphKey(Convert.ToString(params_getObject["key"]));
-            request.setTestGroup(Convert.ToString(params_getObject["testgroup"]));
+            request.setOpenGraphKey(Convert.ToString(fields["key"]));
+            request.setTestGroup(Convert.ToString(fields["testgroup"]));
 
             // Only these four subtypes are accepted. Any other subtype returns null, so TYPE_APP
             // cannot be built here.
-            switch(Convert.ToString(params_getObject[VALID_FIELDS[OBJECT_TYPE_REQUEST][3]])) {
+            switch(Convert.ToString(fields[VALID_FIELDS[OBJECT_TYPE_REQUEST][3]])) {
                 case "invite":
                     request.setType(RequestItem.TYPE_INVITE);
                     break;
@@ -324,7 +324,7 @@ namespace library.social {
                     request.setType(RequestItem.TYPE_RESPONSE);
                     break;
                 default:
-                    Debug.LogWarning("request subtype " + params_getObject["subtype"] + " is not valid, returning");
+                    Debug.LogWarning("request subtype " + fields["subtype"] + " is not valid, returning");
                     return null;
             }
             return request;
