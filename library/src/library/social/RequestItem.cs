@@ -189,29 +189,29 @@ namespace library.social {
         /// </summary>
         private void encodeData() {
             MemoryStream ms = new MemoryStream();
-            EndianWriter er = new EndianWriter(ms, BitConverter.IsLittleEndian);
+            EndianWriter ew = new EndianWriter(ms, BitConverter.IsLittleEndian);
 
             //header
-            er.Write((byte)0xFF);
-            er.Write((byte)0xEE);
+            ew.Write((byte)0xFF);
+            ew.Write((byte)0xEE);
 
-            er.Write((byte)VERSION_MAJOR);
-            er.Write((byte)VERSION_MINOR);
+            ew.Write((byte)VERSION_MAJOR);
+            ew.Write((byte)VERSION_MINOR);
 
-            er.Write((byte)type);
-            er.WriteEndian(objId);
-            er.WriteEndian(objQuant);
+            ew.Write((byte)type);
+            ew.WriteEndian(objId);
+            ew.WriteEndian(objQuant);
 
             if(testGroup != null) {
-                er.Write(testGroup);
+                ew.Write(testGroup);
             } else {
-                er.Write(string.Empty);
+                ew.Write(string.Empty);
             }
 
             if(openGraphKey != null) {
-                er.Write(openGraphKey);
+                ew.Write(openGraphKey);
             } else {
-                er.Write(string.Empty);
+                ew.Write(string.Empty);
             }
 
             data = ms.ToArray();
