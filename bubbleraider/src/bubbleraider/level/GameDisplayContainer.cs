@@ -537,7 +537,7 @@ namespace bubbleraider.level
 		public int getGridX(float xp, float gridY)
 		{
 			xp = xp - containerLeftPosition();
-			xp = xp / (float)BALL_SIZE;
+			xp = xp / BALL_SIZE;
 			xp = Mathf.Round(xp);
 			// Float modulo keeps the sign of the dividend, so negative rows or columns give -1
 			// instead of 1. The odd/even checks still hold, because they only compare against 0.
@@ -569,7 +569,7 @@ namespace bubbleraider.level
 			// Rows count downward from topWall, so y below the ceiling gives a positive row.
 			// Example at scale 1: y = topWall - 1.05 gives 1.05 - 0.1167 = 0.933, which divided by
 			// 0.525 is 1.78 and rounds to row 2.
-			yp = -yp / (float)BALL_Y_OFFSET;
+			yp = -yp / BALL_Y_OFFSET;
 			yp = Mathf.Round(yp);
 
 			return (int)yp;
