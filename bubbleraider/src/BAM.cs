@@ -569,7 +569,7 @@ public class BAM : MonoBehaviour
                     JsonSerialiser jsonSerializer = new JsonSerialiser ();
 
                     // load the relic db file
-                    Dictionary<string, object> relicdb_dict = (Dictionary<string, object>)jsonSerializer.deserialise(req.loader.text);
+                    Dictionary<string, object> relicdb_dict = jsonSerializer.deserialise(req.loader.text);
                     
                     if(null != relicdb_dict && relicdb_dict.ContainsKey("relic_values")) {
                         Debug.Log ("DOWNLOADED RELIC DATA SUCCESSFULLY");
