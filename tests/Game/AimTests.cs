@@ -9,7 +9,7 @@ public class AimTests : EngineTest
     private static readonly Vector3 UpLeft = new Vector3(-0.342f, 0.94f, 0);
 
     [Fact]
-    public void G7_a_release_fires_the_ball_off_the_wall_into_its_cell_and_the_spare_is_loaded()
+    public void a_release_fires_the_ball_off_the_wall_into_its_cell_and_the_spare_is_loaded()
     {
         GameWorld world = GameScene.Build();
         EngineHost.RunFrames(2);

@@ -12,7 +12,7 @@ public class BallTests : EngineTest
     private static Transform Graphic(Ball ball) { return ball.transform.FindChild("graphic"); }
 
     [Fact]
-    public void G9_a_ball_moves_by_dx_dy_stops_and_falls_ever_faster_until_destroyed_below_minus_4()
+    public void a_ball_moves_by_dx_dy_stops_and_falls_ever_faster_until_destroyed_below_minus_4()
     {
         Ball ball = GameScene.MakeBall(Vector3.zero, Type.RED);
         EngineHost.RunFrames(1);
@@ -124,7 +124,7 @@ public class BallTests : EngineTest
     }
 
     [Fact]
-    public void G10_a_ball_effect_is_placed_restarted_and_its_sound_played()
+    public void a_ball_effect_is_placed_restarted_and_its_sound_played()
     {
         WriteResource("Audio/bomb_explosion_06.wav", "x");
         WriteResource("Audio/lightning_bubble.wav", "x");

@@ -12,7 +12,7 @@ public class BoardTests : EngineTest
     }
 
     [Fact]
-    public void G6_the_board_is_laid_out_with_sprites_from_Resources()
+    public void the_board_is_laid_out_with_sprites_from_Resources()
     {
         WriteResource("Textures/backgrounds/background_1.png", "x");
         foreach (string part in new[] { "0", "1", "2" })
@@ -39,7 +39,7 @@ public class BoardTests : EngineTest
     }
 
     [Fact]
-    public void G6_from_zone_30_the_board_is_laid_out_once_the_level_bundle_is_loaded_with_its_sprites()
+    public void from_zone_30_the_board_is_laid_out_once_the_level_bundle_is_loaded_with_its_sprites()
     {
         File.WriteAllText(Path.Combine(GameScene.Cdn(ResourcesFolder), "30000-30909"), @"{
             ""level_30001"": { ""type"": ""LevelData"", ""levelId"": 30001 },

@@ -7,7 +7,7 @@ using bubbleraider.render.screenobjects;
 public class CharacterTests : EngineTest
 {
     [Fact]
-    public void G8_after_a_landing_the_character_passes_once_then_idles_and_the_spare_is_loaded()
+    public void after_a_landing_the_character_passes_once_then_idles_and_the_spare_is_loaded()
     {
         GameWorld world = GameScene.Build();
         EngineHost.RunFrames(2);

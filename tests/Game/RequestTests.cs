@@ -48,7 +48,7 @@ public class RequestTests : EngineTest
     }
 
     [Fact]
-    public void G12_a_gift_sent_by_key_marks_the_friends_gifted_and_reports_the_count()
+    public void a_gift_sent_by_key_marks_the_friends_gifted_and_reports_the_count()
     {
         Friend ann = Friend("2001", true), bob = Friend("2002", true);
         manager.AddFriendsToList(new List<Friend> { ann, bob });

@@ -20,7 +20,7 @@ public class SoundTests : EngineTest
     }
 
     [Fact]
-    public void G11_effects_play_on_idle_sources_from_a_clip_cache_and_the_music_loops()
+    public void effects_play_on_idle_sources_from_a_clip_cache_and_the_music_loops()
     {
         WriteResource("Audio/music_intromenu.wav", "x");
         string shoot = WriteResource("Audio/shoot.wav", "x");

@@ -7,7 +7,7 @@ using bubbleraider;
 public class TimerTests : EngineTest
 {
     [Fact]
-    public void G13_server_time_after_setTimeData_and_setOnline_local_time_otherwise()
+    public void server_time_after_setTimeData_and_setOnline_local_time_otherwise()
     {
         // The server's time arrives a while after the start and counts on from then.
         System.Threading.Thread.Sleep(1200);

@@ -5,7 +5,7 @@ using Zone = bubbleraider.Zones.Zone;
 public class ZoneTests : EngineTest
 {
     [Fact]
-    public void G14_levels_per_zone()
+    public void levels_per_zone()
     {
         Assert.Equal(5, Zones.howManyLevelForZone(Zone.ZONE_BAZAAR));
         Assert.Equal(6, Zones.howManyLevelForZone(Zone.ZONE_SPHINX));

@@ -33,7 +33,7 @@ public class AssetTests : EngineTest
     }
 
     [Fact]
-    public void L9_ManifestBundlesDependenciesFirstAndUrlLoads()
+    public void ManifestBundlesDependenciesFirstAndUrlLoads()
     {
         WriteResource("Android", "{\"assetbundlemanifest\":{\"type\":\"AssetBundleManifest\",\"bundles\":{"
             + "\"l9game\":{\"hash\":\"0a\",\"dependencies\":[\"l9base\"]},\"l9base\":{\"hash\":\"0b\"}}}}");
@@ -57,7 +57,7 @@ public class AssetTests : EngineTest
     }
 
     [Fact]
-    public void L9_FailedLoadsRetryThenGiveUp()
+    public void FailedLoadsRetryThenGiveUp()
     {
         AssetLoader late = NewLoader();
         late.queueBundle("l9late");
@@ -76,7 +76,7 @@ public class AssetTests : EngineTest
     }
 
     [Fact]
-    public void L10_JsonCsvSheetsAndDefaultSprite()
+    public void JsonCsvSheetsAndDefaultSprite()
     {
         WriteResource("l10/cfg.json", "{\"lives\":3}");
         WriteResource("l10/table.csv", "id,name\n1,a\n");
@@ -96,7 +96,7 @@ public class AssetTests : EngineTest
     }
 
     [Fact]
-    public void L10_CachesMissingAssetsAndKeptSheets()
+    public void CachesMissingAssetsAndKeptSheets()
     {
         WriteResource("l10c/cfg.json", "{\"a\":1}");
         WriteResource("l10c/one.csv", "id\n1\n");

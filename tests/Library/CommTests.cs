@@ -77,7 +77,7 @@ public class CommTests : EngineTest
     }
 
     [Fact]
-    public void L8_SignedRequestGetsDecodedResponse()
+    public void SignedRequestGetsDecodedResponse()
     {
         Client client = Call(Signed("{\"ok\":1,\"coins\":5}"));
 
@@ -88,7 +88,7 @@ public class CommTests : EngineTest
     }
 
     [Fact]
-    public void L8_BadHashServerErrorsAndEmptyReplyBecomeErrors()
+    public void BadHashServerErrorsAndEmptyReplyBecomeErrors()
     {
         string[] replies = { Signed("{\"ok\":1}", "other"), Signed("{\"err\":3,\"message\":\"banned\"}"),
             Signed("{\"err\":\"0\",\"message\":{\"err\":2}}"), Signed("{\"err\":4,\"message\":\"closed\"}", "other"), "" };
@@ -114,7 +114,7 @@ public class CommTests : EngineTest
     }
 
     [Fact]
-    public void L8_FailedStatusCountsRetriesDownAndResends()
+    public void FailedStatusCountsRetriesDownAndResends()
     {
         answer = n => n < 2 ? (503, "") : (200, Signed("{\"ok\":1}"));
         Client client = new Client(url);

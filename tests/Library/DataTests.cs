@@ -13,7 +13,7 @@ public class DataTests : EngineTest
     private static readonly string PlayerFile = Path.Combine(Application.persistentDataPath, "playerInfo.dat");
 
     [Fact]
-    public void L1_PlayerDataFileRoundTripsWithSaveCounter()
+    public void PlayerDataFileRoundTripsWithSaveCounter()
     {
         File.Delete(PlayerFile);
         Assert.Empty(DataStorer.LoadEncodedXML());
@@ -30,7 +30,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L1_BrokenPlayerDataFileGivesEmptyMapAndException()
+    public void BrokenPlayerDataFileGivesEmptyMapAndException()
     {
         File.WriteAllText(PlayerFile, "<EncodedPlayerData><encodedData>%%%</encodedData></EncodedPlayerData>");
         Assert.Empty(DataStorer.LoadEncodedXML());
@@ -39,7 +39,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L2_JsonRoundTripsThroughTextAndBytes()
+    public void JsonRoundTripsThroughTextAndBytes()
     {
         JsonSerialiser json = new JsonSerialiser();
         var data = new Dictionary<string, object> { { "n", 3 }, { "s", "é" }, { "l", new List<object> { 1, true } } };
@@ -54,7 +54,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L2_NonObjectTopLevelGivesNull()
+    public void NonObjectTopLevelGivesNull()
     {
         JsonSerialiser json = new JsonSerialiser();
         Assert.Null(json.deserialise("[1,2]"));
@@ -64,7 +64,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L3_CsvRowsAreKeyedByTrimmedHeader()
+    public void CsvRowsAreKeyedByTrimmedHeader()
     {
         byte[] csv = Encoding.UTF8.GetBytes("\"id\",name\r\n1,'Bob~s'\r\n2,\"a^b\"\n");
         List<Dictionary<string, object>> rows = new CSVParser().parseNew(csv);
@@ -76,7 +76,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L3_CsvBlankShortLongRowsAndTrimEdges()
+    public void CsvBlankShortLongRowsAndTrimEdges()
     {
         CSVParser parser = new CSVParser();
         byte[] csv = Encoding.UTF8.GetBytes("a,b\n,\n\"\",''\n5\n6,7,8");
@@ -96,7 +96,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L4_SettingsIdsOnlineAndBuildInfo()
+    public void SettingsIdsOnlineAndBuildInfo()
     {
         WriteResource("buildinfo.txt", "20240101 , r42 , /builds/main");
         SystemParameters.setProperty("game_id", "7");
@@ -123,7 +123,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L4_BuildInfoMissingOrShortIsLoggedAndEmpty()
+    public void BuildInfoMissingOrShortIsLoggedAndEmpty()
     {
         Assert.Equal("", SystemParameters.getBuildInfo("timestamp"));
         Assert.Contains(EngineHost.Log, l => l.StartsWith("Error: error: System.NullReferenceException"));
@@ -141,7 +141,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L5_GettersServeTheSegmentsValue()
+    public void GettersServeTheSegmentsValue()
     {
         var data = new Dictionary<string, object> { { "price", new List<object> { 10L, 20L } }, { "name", new List<object> { "a", "b" } },
             { "on", new List<object> { false, true } }, { "rows", new List<object> { new List<object>(), new List<object> { 1L } } } };
@@ -165,7 +165,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L5_ExcludeDatesAndPlatformRules()
+    public void ExcludeDatesAndPlatformRules()
     {
         var seg = new Dictionary<string, object> { { "v", new List<object> { "control", "test" } } };
         var tests = new Dictionary<string, object>
@@ -197,7 +197,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L6_CountersAndBoolsLoadAndSave()
+    public void CountersAndBoolsLoadAndSave()
     {
         TrackingStore.load(new Dictionary<string, object> { { "l6_a", "3" }, { "l6_b", 5L } });
         Assert.Equal(3, TrackingStore.getCounter("l6_a"));
@@ -217,7 +217,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L6_PurchasesBeforeLoadAreKeptAndRestored()
+    public void PurchasesBeforeLoadAreKeptAndRestored()
     {
         typeof(TrackingStore).GetField("tracking", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         TrackingStore.loaded = false;
@@ -249,7 +249,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L7_EventsReachEveryLoggerOnlyWhenOnline()
+    public void EventsReachEveryLoggerOnlyWhenOnline()
     {
         Recorder first = new Recorder(), second = new Recorder();
         EventManager.Instance.addEventLogger(first);
@@ -266,7 +266,7 @@ public class DataTests : EngineTest
     }
 
     [Fact]
-    public void L7_GoogleAnalyticsSendsEscapedHitsFromUpdate()
+    public void GoogleAnalyticsSendsEscapedHitsFromUpdate()
     {
         EngineHost.Redirect("https://www.google-analytics.com/", ResourcesFolder + "/");
         Type ga = typeof(TestHandler).Assembly.GetType("library.data.GoogleAnalytics");

@@ -36,7 +36,7 @@ public class RenderTests : EngineTest
     }
 
     [Fact]
-    public void L11_SpriteCollectionFromResourcesAndBundleWithMeshes()
+    public void SpriteCollectionFromResourcesAndBundleWithMeshes()
     {
         SpriteCollection sheet = ResourceSheet();
         Assert.Equal(new[] { "tall", "wide" }, sheet.getSpriteNames().OrderBy(n => n));
@@ -67,7 +67,7 @@ public class RenderTests : EngineTest
     }
 
     [Fact]
-    public void L11_MergedCollectionPacksUsedSpritesIntoAtlas()
+    public void MergedCollectionPacksUsedSpritesIntoAtlas()
     {
         SpriteCollection sheet = ResourceSheet();
         sheet.GetSprite("wide").texture.SetPixel(63, 0, Color.red);
@@ -93,7 +93,7 @@ public class RenderTests : EngineTest
     }
 
     [Fact]
-    public void L11_SpriteFontLaysOutDigitRows()
+    public void SpriteFontLaysOutDigitRows()
     {
         string names = string.Join(",", Enumerable.Range(0, 10).SelectMany(i => new[] { "\"score_" + i + "::1\"", "\"level_" + i + "::1\"" }));
         RegisterBundle("l11font", "{\"font\":{\"type\":\"Sprite\",\"width\":40,\"height\":50,\"sprites\":[" + names + ",\"score_comma::1\"]}}");
@@ -117,7 +117,7 @@ public class RenderTests : EngineTest
     }
 
     [Fact]
-    public void L11_MeshUtilsQuadsAndDiscs()
+    public void MeshUtilsQuadsAndDiscs()
     {
         Mesh quad = MeshUtils.createMesh(4, 2);
         Assert.Equal(new Vector3(4, 0, 2), quad.bounds.size);
@@ -140,7 +140,7 @@ public class RenderTests : EngineTest
     }
 
     [Fact]
-    public void L11_SpriteAnimatorBuildsAndPlaysAnimations()
+    public void SpriteAnimatorBuildsAndPlaysAnimations()
     {
         WriteResource("l11anim.json", "{\"frames\":[{\"filename\":\"l11run_left_1.png\"},{\"filename\":\"l11run_left_2.png\"},"
             + "{\"filename\":\"l11death_4.png\"},{\"filename\":\"l11death_5.png\"},{\"filename\":\"l11death_slow_7.png\"}]}");
