@@ -5,7 +5,7 @@ using bubbleraider;
 using UnityEngine;
 using Xunit;
 
-/// <summary>BAM, the game's asset manager (G1-G5), reading a local content folder in place of its server.</summary>
+/// <summary>BAM, the game's asset manager, reading a local content folder in place of its server.</summary>
 public class BamTests : EngineTest
 {
     private readonly BamContent content;

@@ -52,7 +52,6 @@ public class SocialTests : EngineTest
         return got.Values.Cast<Dictionary<string, object>>().ToList();
     }
 
-    // L14
     [Fact]
     public void LogInGivesUserIdAndToken()
     {
@@ -70,7 +69,6 @@ public class SocialTests : EngineTest
         Assert.StartsWith("standin-", fb.getAccessToken());
     }
 
-    // L14
     [Fact]
     public void AppRequestIsSentReadBackAndDeleted()
     {
@@ -92,7 +90,6 @@ public class SocialTests : EngineTest
         Assert.Contains("Log: Deleted Requests", EngineHost.Log);
     }
 
-    // L14
     [Fact]
     public void RequestCancelsAndErrorsReachNoFurther()
     {
@@ -124,7 +121,6 @@ public class SocialTests : EngineTest
         Assert.DoesNotContain(EngineHost.Log, l => l.Contains("POSTCALL"));
     }
 
-    // L14
     [Fact]
     public void FeedPostApiCallInviteAndPurchase()
     {
@@ -152,7 +148,6 @@ public class SocialTests : EngineTest
         Assert.Contains("request_id: 'req9'", call);
     }
 
-    // L15
     [Fact]
     public void FriendLoadsFromJson()
     {
@@ -168,7 +163,6 @@ public class SocialTests : EngineTest
         Assert.Equal(Friend.TYPE_FRIEND, friend.getType());
     }
 
-    // L15
     [Fact]
     public void FriendFieldsTypesAndRates()
     {
@@ -195,7 +189,6 @@ public class SocialTests : EngineTest
         Assert.Equal(31, TrackingStore.getCounter("level"));
     }
 
-    // L15
     [Fact]
     public void FriendCooldownsAreKeptInTrackingStore()
     {
@@ -221,7 +214,6 @@ public class SocialTests : EngineTest
         Assert.True(friend.canGift() && friend.canInvite());
     }
 
-    // L15
     [Fact]
     public void ProfilePictureLoadsThroughExternalSprite()
     {
@@ -263,7 +255,6 @@ public class SocialTests : EngineTest
         Directory.Delete(web, true);
     }
 
-    // L16
     [Fact]
     public void GetRequestBuildsItemFromContent()
     {
@@ -282,7 +273,6 @@ public class SocialTests : EngineTest
         Assert.Equal("gift_life", item.getOpenGraphKey());
     }
 
-    // L16
     [Fact]
     public void GetRequestUsesWeightedGroupAndRejectsBadContent()
     {
@@ -313,7 +303,6 @@ public class SocialTests : EngineTest
         Assert.Equal("C", factory.getRequest("invite_b").getTestGroup());
     }
 
-    // L16
     [Fact]
     public void PublishSendsStoryActionsAndScores()
     {
@@ -336,7 +325,6 @@ public class SocialTests : EngineTest
         Assert.Equal(4, EngineHost.Log.Count(l => l.StartsWith("Log: Result:")));
     }
 
-    // L17
     [Fact]
     public void RequestItemRoundTripsThroughItsPayload()
     {
@@ -364,7 +352,6 @@ public class SocialTests : EngineTest
         Assert.Equal(payload, got.getEncodedData());
     }
 
-    // L17
     [Fact]
     public void RequestItemParsesServerShapesAndOddPayloads()
     {
@@ -410,7 +397,6 @@ public class SocialTests : EngineTest
         Assert.Contains(EngineHost.Log, l => l.StartsWith("Log: Invaild Response, Error: System.Collections.Generic.KeyNotFoundException"));
     }
 
-    // L17
     [Fact]
     public void ActionTypeFollowsTypeOnceStoryIdIsSet()
     {

@@ -22,7 +22,6 @@ public class SysTests : EngineTest
         return new library.data.JsonSerialiser().deserialise(json);
     }
 
-    // L18
     [Fact]
     public void NotificationsKeepTheFirstOfEachId()
     {
@@ -43,7 +42,6 @@ public class SysTests : EngineTest
             .GetField("localNotifications", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(notes));
     }
 
-    // L19
     [Fact]
     public void NativeCallbackReachesEventHandler()
     {
@@ -52,7 +50,6 @@ public class SysTests : EngineTest
         Assert.Contains("Log: Native callback: purchase_done", EngineHost.Log);
     }
 
-    // L19
     [Fact]
     public void GameHandlerStateTimeOffersAndAlerts()
     {
@@ -81,7 +78,6 @@ public class SysTests : EngineTest
         Assert.False(handler.inOffer());
     }
 
-    // L20
     [Fact]
     public void PurchaseItemLoadsAndPrints()
     {
@@ -93,7 +89,6 @@ public class SysTests : EngineTest
             + "Ref Id: 0, Base Quantity: 8, Currency: USD, Category: gems, Player Currency: USD, Player Exchange Rate: 1", EngineHost.Log.Last());
     }
 
-    // L20
     [Fact]
     public void PurchaseItemDefaultsAndMissingFields()
     {
@@ -106,7 +101,6 @@ public class SysTests : EngineTest
         Assert.Throws<KeyNotFoundException>(() => new PurchaseItem().load(Item("{" + fields + ",\"description\":\"Five\"}")));
     }
 
-    // L21
     [Fact]
     public void AdManagerIsOnePersistentObjectWithNoAds()
     {

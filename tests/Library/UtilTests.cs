@@ -10,7 +10,6 @@ using Logger = library.util.Logger;
 
 public class UtilTests : EngineTest
 {
-    // L12
     [Fact]
     public void TweenMovesToTargetAndCallsBack()
     {
@@ -25,7 +24,6 @@ public class UtilTests : EngineTest
         Assert.Equal(1, done);
     }
 
-    // L12
     [Fact]
     public void TweenDownWaitsForItsDelayBesideOtherTweens()
     {
@@ -45,7 +43,6 @@ public class UtilTests : EngineTest
         Assert.Equal(new Vector3(0, 1, 0), bag.transform.position);
     }
 
-    // L13
     [Fact]
     public void TimeTextsForEveryRange()
     {
@@ -94,7 +91,6 @@ public class UtilTests : EngineTest
         CultureInfo.CurrentCulture = culture;
     }
 
-    // L13
     [Fact]
     public void NumberAndLocaleTexts()
     {
@@ -135,7 +131,6 @@ public class UtilTests : EngineTest
         Assert.Equal("de-DE", TextUtils.getDefaultLocale("de"));
     }
 
-    // L13
     [Fact]
     public void EasingCurvesRunFromStartToEnd()
     {
@@ -159,7 +154,6 @@ public class UtilTests : EngineTest
         Assert.Equal(10f, Equations.easeInBack(4, 0, 10, 4, 1.70158f), 4);
     }
 
-    // L13
     [Fact]
     public void LoggerFiltersByLevel()
     {
@@ -177,7 +171,6 @@ public class UtilTests : EngineTest
             EngineHost.Log);
     }
 
-    // L22
     [Fact]
     public void SimpleJsonParsesNestedValues()
     {
