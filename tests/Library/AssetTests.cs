@@ -36,40 +36,40 @@ public class AssetTests : EngineTest
     public void ManifestBundlesDependenciesFirstAndUrlLoads()
     {
         WriteResource("Android", "{\"assetbundlemanifest\":{\"type\":\"AssetBundleManifest\",\"bundles\":{"
-            + "\"l9game\":{\"hash\":\"0a\",\"dependencies\":[\"l9base\"]},\"l9base\":{\"hash\":\"0b\"}}}}");
-        WriteResource("l9base", TextBundle("{\"v\":1}"));
-        WriteResource("l9game", TextBundle("{\"v\":2}"));
+            + "\"bundlegame\":{\"hash\":\"0a\",\"dependencies\":[\"bundlebase\"]},\"bundlebase\":{\"hash\":\"0b\"}}}}");
+        WriteResource("bundlebase", TextBundle("{\"v\":1}"));
+        WriteResource("bundlegame", TextBundle("{\"v\":2}"));
         string picture = WriteResource("pic.png", "not a png");
         AssetLoader loader = NewLoader();
 
         loader.queueManifest();
-        loader.queueUrl(picture, "l9pic", AssetLoader.RequestType.TEXTURE);
-        loader.queueUrl(picture, "l9snd", AssetLoader.RequestType.AUDIO);
-        loader.queueUrl("file://" + picture, "l9raw", AssetLoader.RequestType.BYTES);
+        loader.queueUrl(picture, "bundlepic", AssetLoader.RequestType.TEXTURE);
+        loader.queueUrl(picture, "bundlesnd", AssetLoader.RequestType.AUDIO);
+        loader.queueUrl("file://" + picture, "bundleraw", AssetLoader.RequestType.BYTES);
         Assert.True(loader.Working);
         Assert.True(Run(loader));
 
         Assert.False(loader.hasError);
         Assert.Equal(100f, loader.PercentComplete);
-        Assert.Equal(2L, Assets.getInstance().getJson("cfg", "l9game", false)["v"]);
-        Assert.Equal(1L, Assets.getInstance().getJson("cfg", "l9base", false)["v"]);
-        Assert.InRange(LogIndex("Load Bundle: " + ResourcesFolder + "/l9base"), 0, LogIndex("Load Bundle: " + ResourcesFolder + "/l9game"));
+        Assert.Equal(2L, Assets.getInstance().getJson("cfg", "bundlegame", false)["v"]);
+        Assert.Equal(1L, Assets.getInstance().getJson("cfg", "bundlebase", false)["v"]);
+        Assert.InRange(LogIndex("Load Bundle: " + ResourcesFolder + "/bundlebase"), 0, LogIndex("Load Bundle: " + ResourcesFolder + "/bundlegame"));
     }
 
     [Fact]
     public void FailedLoadsRetryThenGiveUp()
     {
         AssetLoader late = NewLoader();
-        late.queueBundle("l9late");
+        late.queueBundle("bundlelate");
         Assert.True(EngineHost.RunUntil(() => { late.Update(); return LogIndex("Delaying retry") >= 0; }));
         Assert.True(late.Working);
         Assert.Equal(0f, late.PercentComplete);
-        WriteResource("l9late", TextBundle("{\"v\":3}"));
+        WriteResource("bundlelate", TextBundle("{\"v\":3}"));
         Assert.True(Run(late, 0.1f));
-        Assert.Equal(3L, Assets.getInstance().getJson("cfg", "l9late", false)["v"]);
+        Assert.Equal(3L, Assets.getInstance().getJson("cfg", "bundlelate", false)["v"]);
 
         AssetLoader gone = NewLoader();
-        gone.queueUrl(Path.Combine(ResourcesFolder, "none.png"), "l9none", AssetLoader.RequestType.TEXTURE);
+        gone.queueUrl(Path.Combine(ResourcesFolder, "none.png"), "bundlenone", AssetLoader.RequestType.TEXTURE);
         Assert.True(Run(gone, 1f));
         Assert.True(gone.hasError);
         Assert.Equal(8, EngineHost.Log.Count(l => l.Contains("Couldn't open file")));
@@ -78,16 +78,16 @@ public class AssetTests : EngineTest
     [Fact]
     public void JsonCsvSheetsAndDefaultSprite()
     {
-        WriteResource("l10/cfg.json", "{\"lives\":3}");
-        WriteResource("l10/table.csv", "id,name\n1,a\n");
-        string file = WriteResource("l10b", "{\"l10sheet\":{\"type\":\"Sprite\",\"sprites\":[\"s1\",\"s2\"]},\"cfg\":{\"type\":\"TextAsset\",\"text\":\"{\\\"k\\\":1}\"}}");
+        WriteResource("store/cfg.json", "{\"lives\":3}");
+        WriteResource("store/table.csv", "id,name\n1,a\n");
+        string file = WriteResource("storeb", "{\"storesheet\":{\"type\":\"Sprite\",\"sprites\":[\"s1\",\"s2\"]},\"cfg\":{\"type\":\"TextAsset\",\"text\":\"{\\\"k\\\":1}\"}}");
         Assets assets = Assets.getInstance();
-        assets.registerBundle(new WWW(file).assetBundle, "l10b");
+        assets.registerBundle(new WWW(file).assetBundle, "storeb");
 
-        Assert.Equal(3L, assets.getJson("l10/cfg", null, false)["lives"]);
-        Assert.Equal("a", assets.getCSVVector("l10table", "l10/table.csv", false)[0]["name"]);
-        Assert.Equal(1L, assets.getJson("cfg", "l10b", false)["k"]);
-        Assert.Equal(new[] { "s1", "s2" }, assets.getSpriteSheet("l10b", "l10sheet").Select(s => s.name));
+        Assert.Equal(3L, assets.getJson("store/cfg", null, false)["lives"]);
+        Assert.Equal("a", assets.getCSVVector("storetable", "store/table.csv", false)[0]["name"]);
+        Assert.Equal(1L, assets.getJson("cfg", "storeb", false)["k"]);
+        Assert.Equal(new[] { "s1", "s2" }, assets.getSpriteSheet("storeb", "storesheet").Select(s => s.name));
 
         Sprite sprite = assets.getDefaultSprite();
         Assert.Equal("default", sprite.name);
@@ -98,24 +98,24 @@ public class AssetTests : EngineTest
     [Fact]
     public void CachesMissingAssetsAndKeptSheets()
     {
-        WriteResource("l10c/cfg.json", "{\"a\":1}");
-        WriteResource("l10c/one.csv", "id\n1\n");
-        WriteResource("l10c/two.csv", "id\n2\n");
-        string file = WriteResource("l10kept", "{\"l10ksheet\":{\"type\":\"Sprite\",\"sprites\":[\"k1\"]}}");
+        WriteResource("storec/cfg.json", "{\"a\":1}");
+        WriteResource("storec/one.csv", "id\n1\n");
+        WriteResource("storec/two.csv", "id\n2\n");
+        string file = WriteResource("storekept", "{\"storeksheet\":{\"type\":\"Sprite\",\"sprites\":[\"k1\"]}}");
         Assets assets = Assets.getInstance();
 
-        Assert.Same(assets.getJson("l10c/cfg", null, true), assets.getJson("l10c/cfg", null, false));
-        Assert.Null(assets.getJson("l10c/none", null, true));
-        Assert.Contains("Warning: Missing json: l10c/none", EngineHost.Log);
-        Assert.Null(assets.getJson("l10c/cfg", "l10unregistered", false));
+        Assert.Same(assets.getJson("storec/cfg", null, true), assets.getJson("storec/cfg", null, false));
+        Assert.Null(assets.getJson("storec/none", null, true));
+        Assert.Contains("Warning: Missing json: storec/none", EngineHost.Log);
+        Assert.Null(assets.getJson("storec/cfg", "storeunregistered", false));
 
-        Assert.Equal("1", assets.getCSVVector("l10rows", "l10c/one.csv", true)[0]["id"]);
-        Assert.Equal("1", assets.getCSVVector("l10rows", "l10c/two.csv", true)[0]["id"]);
-        Assert.Equal("2", assets.getCSVVector("l10other", "l10c/two.csv", false)[0]["id"]);
-        Assert.Null(assets.getCSVVector("l10none", "l10c/none.csv", false));
+        Assert.Equal("1", assets.getCSVVector("storerows", "storec/one.csv", true)[0]["id"]);
+        Assert.Equal("1", assets.getCSVVector("storerows", "storec/two.csv", true)[0]["id"]);
+        Assert.Equal("2", assets.getCSVVector("storeother", "storec/two.csv", false)[0]["id"]);
+        Assert.Null(assets.getCSVVector("storenone", "storec/none.csv", false));
 
         assets.loadBundleSpriteSheet(new WWW(file).assetBundle);
-        Assert.Equal("k1", assets.getSpriteSheet("l10unregistered", "l10ksheet").Single().name);
-        Assert.Null(assets.getSpriteSheet(null, "l10nosheet"));
+        Assert.Equal("k1", assets.getSpriteSheet("storeunregistered", "storeksheet").Single().name);
+        Assert.Null(assets.getSpriteSheet(null, "storenosheet"));
     }
 }

@@ -100,15 +100,15 @@ public class DataTests : EngineTest
     {
         WriteResource("buildinfo.txt", "20240101 , r42 , /builds/main");
         SystemParameters.setProperty("game_id", "7");
-        SystemParameters.setProperty("l4_key", "one");
-        SystemParameters.setProperty("l4_key", "two");
-        SystemParameters.setPropertyArray("l4_arr", new[] { "x" });
-        SystemParameters.setPropertyArray("l4_arr", new[] { "y", "z" });
+        SystemParameters.setProperty("param_key", "one");
+        SystemParameters.setProperty("param_key", "two");
+        SystemParameters.setPropertyArray("param_arr", new[] { "x" });
+        SystemParameters.setPropertyArray("param_arr", new[] { "y", "z" });
 
-        Assert.Equal("two", SystemParameters.getProperty("l4_key"));
-        Assert.Equal("dflt", SystemParameters.getProperty("l4_none", "dflt"));
-        Assert.Equal(new[] { "y", "z" }, SystemParameters.getPropertyArray("l4_arr"));
-        Assert.Null(SystemParameters.getPropertyArray("l4_none"));
+        Assert.Equal("two", SystemParameters.getProperty("param_key"));
+        Assert.Equal("dflt", SystemParameters.getProperty("param_none", "dflt"));
+        Assert.Equal(new[] { "y", "z" }, SystemParameters.getPropertyArray("param_arr"));
+        Assert.Null(SystemParameters.getPropertyArray("param_none"));
         Assert.Equal(7, SystemParameters.getGameId());
         Assert.Equal("test" + SystemInfo.deviceUniqueIdentifier, SystemParameters.getSessionId());
         Assert.Equal(SystemParameters.getInstallId(), SystemParameters.getDeviceId());
@@ -145,17 +145,17 @@ public class DataTests : EngineTest
     {
         var data = new Dictionary<string, object> { { "price", new List<object> { 10L, 20L } }, { "name", new List<object> { "a", "b" } },
             { "on", new List<object> { false, true } }, { "rows", new List<object> { new List<object>(), new List<object> { 1L } } } };
-        TestHandler.init(100, new Dictionary<string, object> { { "l5_shop", AbTest("segment", 1L, "data", data) } });
+        TestHandler.init(100, new Dictionary<string, object> { { "ab_shop", AbTest("segment", 1L, "data", data) } });
 
-        Assert.True(TestHandler.testPresent("l5_shop"));
-        Assert.Equal(20, TestHandler.getInt("l5_shop", "price"));
-        Assert.Equal("b", TestHandler.getString("l5_shop", "name"));
-        Assert.True(TestHandler.getBoolean("l5_shop", "on"));
-        Assert.Equal(new List<object> { 1L }, TestHandler.getList("l5_shop", "rows"));
-        Assert.Equal(new object[] { 1L }, TestHandler.getArray("l5_shop", "rows"));
-        Assert.False(TestHandler.hasField("l5_shop", "none"));
-        Assert.Equal(0, TestHandler.getInt("l5_shop", "none"));
-        Assert.Null(TestHandler.getString("l5_other", "name"));
+        Assert.True(TestHandler.testPresent("ab_shop"));
+        Assert.Equal(20, TestHandler.getInt("ab_shop", "price"));
+        Assert.Equal("b", TestHandler.getString("ab_shop", "name"));
+        Assert.True(TestHandler.getBoolean("ab_shop", "on"));
+        Assert.Equal(new List<object> { 1L }, TestHandler.getList("ab_shop", "rows"));
+        Assert.Equal(new object[] { 1L }, TestHandler.getArray("ab_shop", "rows"));
+        Assert.False(TestHandler.hasField("ab_shop", "none"));
+        Assert.Equal(0, TestHandler.getInt("ab_shop", "none"));
+        Assert.Null(TestHandler.getString("ab_other", "name"));
     }
 
     private static bool Active(string name)
@@ -170,47 +170,47 @@ public class DataTests : EngineTest
         var seg = new Dictionary<string, object> { { "v", new List<object> { "control", "test" } } };
         var tests = new Dictionary<string, object>
         {
-            { "l5_auto", AbTest("segment", 1L, "data", seg, "after", "1970-01-02", "exclude", "auto") },
-            { "l5_time", AbTest("segment", 1L, "data", seg, "exclude", "1970-01-01 12:00") },
-            { "l5_late", AbTest("segment", 1L, "data", seg, "exclude", "1970-01-03") },
-            { "l5_web", AbTest("platform", "web") },
-            { "l5_mobile", AbTest("platform", "mobile") },
-            { "l5_after", AbTest("after", "1970-01-01 12:00") },
-            { "l5_new", AbTest("after", "1970-01-02") },
-            { "l5_bad", AbTest("after", "soon") },
-            { "l5_all", AbTest("groups", new List<object> { 0L, 1L, 2L, 3L, 4L, 5L, 6L, 7L, 8L, 9L }) },
-            { "l5_none", AbTest("groups", new List<object>()) },
+            { "ab_auto", AbTest("segment", 1L, "data", seg, "after", "1970-01-02", "exclude", "auto") },
+            { "ab_time", AbTest("segment", 1L, "data", seg, "exclude", "1970-01-01 12:00") },
+            { "ab_late", AbTest("segment", 1L, "data", seg, "exclude", "1970-01-03") },
+            { "ab_web", AbTest("platform", "web") },
+            { "ab_mobile", AbTest("platform", "mobile") },
+            { "ab_after", AbTest("after", "1970-01-01 12:00") },
+            { "ab_new", AbTest("after", "1970-01-02") },
+            { "ab_bad", AbTest("after", "soon") },
+            { "ab_all", AbTest("groups", new List<object> { 0L, 1L, 2L, 3L, 4L, 5L, 6L, 7L, 8L, 9L }) },
+            { "ab_none", AbTest("groups", new List<object>()) },
         };
         TestHandler.init(86399, tests);
-        Assert.Equal(new[] { true, false, true, true, false }, new[] { "l5_after", "l5_new", "l5_bad", "l5_all", "l5_none" }.Select(Active));
-        Assert.Equal("control", TestHandler.getString("l5_auto", "v"));
-        Assert.Equal("test", TestHandler.getString("l5_time", "v"));
-        Assert.Equal("control", TestHandler.getString("l5_late", "v"));
-        Assert.False(TestHandler.testPresent("l5_web"));
-        Assert.True(TestHandler.testPresent("l5_mobile"));
+        Assert.Equal(new[] { true, false, true, true, false }, new[] { "ab_after", "ab_new", "ab_bad", "ab_all", "ab_none" }.Select(Active));
+        Assert.Equal("control", TestHandler.getString("ab_auto", "v"));
+        Assert.Equal("test", TestHandler.getString("ab_time", "v"));
+        Assert.Equal("control", TestHandler.getString("ab_late", "v"));
+        Assert.False(TestHandler.testPresent("ab_web"));
+        Assert.True(TestHandler.testPresent("ab_mobile"));
 
         TestHandler.init(86400, tests);
-        Assert.Equal("test", TestHandler.getString("l5_auto", "v"));
+        Assert.Equal("test", TestHandler.getString("ab_auto", "v"));
 
         TestHandler.init(0, new Dictionary<string, object>());
-        Assert.False(TestHandler.testPresent("l5_mobile"));
+        Assert.False(TestHandler.testPresent("ab_mobile"));
     }
 
     [Fact]
     public void CountersAndBoolsLoadAndSave()
     {
-        TrackingStore.load(new Dictionary<string, object> { { "l6_a", "3" }, { "l6_b", 5L } });
-        Assert.Equal(3, TrackingStore.getCounter("l6_a"));
-        Assert.Equal(6, TrackingStore.incrementCounter("l6_b"));
-        TrackingStore.setBool("l6_flag", true);
-        Assert.True(TrackingStore.getBool("l6_flag"));
-        Assert.False(TrackingStore.getBoolean("l6_none"));
-        Assert.Equal(9, TrackingStore.getCounter("l6_d", 9));
-        Assert.Equal(8, TrackingStore.getCounter("l6_s", 8, true));
+        TrackingStore.load(new Dictionary<string, object> { { "count_a", "3" }, { "count_b", 5L } });
+        Assert.Equal(3, TrackingStore.getCounter("count_a"));
+        Assert.Equal(6, TrackingStore.incrementCounter("count_b"));
+        TrackingStore.setBool("count_flag", true);
+        Assert.True(TrackingStore.getBool("count_flag"));
+        Assert.False(TrackingStore.getBoolean("count_none"));
+        Assert.Equal(9, TrackingStore.getCounter("count_d", 9));
+        Assert.Equal(8, TrackingStore.getCounter("count_s", 8, true));
 
         Dictionary<string, object> saved = TrackingStore.save(true);
-        Assert.Equal(new[] { "l6_a", "l6_b", "l6_flag", "l6_s" }, saved.Keys.OrderBy(k => k));
-        Assert.Equal(6, saved["l6_b"]);
+        Assert.Equal(new[] { "count_a", "count_b", "count_flag", "count_s" }, saved.Keys.OrderBy(k => k));
+        Assert.Equal(6, saved["count_b"]);
 
         TrackingStore.load(null);
         Assert.Empty(TrackingStore.save(false));
@@ -222,20 +222,20 @@ public class DataTests : EngineTest
         typeof(TrackingStore).GetField("tracking", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         TrackingStore.loaded = false;
 
-        TrackingStore.setCounter("l6_gems", 50, true);
-        TrackingStore.setCounter("l6_plain", 1);
-        Assert.Equal(0, TrackingStore.getCounter("l6_gems", 4));
+        TrackingStore.setCounter("count_gems", 50, true);
+        TrackingStore.setCounter("count_plain", 1);
+        Assert.Equal(0, TrackingStore.getCounter("count_gems", 4));
         Assert.Empty(TrackingStore.save(false));
 
-        TrackingStore.load(new Dictionary<string, object> { { "l6_gems", 2 } });
-        Assert.Equal(2, TrackingStore.getCounter("l6_gems"));
+        TrackingStore.load(new Dictionary<string, object> { { "count_gems", 2 } });
+        Assert.Equal(2, TrackingStore.getCounter("count_gems"));
         TrackingStore.restorePurchaseData();
-        Assert.Equal(50, TrackingStore.getCounter("l6_gems"));
-        Assert.Equal(0, TrackingStore.getCounter("l6_plain"));
+        Assert.Equal(50, TrackingStore.getCounter("count_gems"));
+        Assert.Equal(0, TrackingStore.getCounter("count_plain"));
 
-        TrackingStore.setCounter("l6_gems", 1);
+        TrackingStore.setCounter("count_gems", 1);
         TrackingStore.restorePurchaseData();
-        Assert.Equal(1, TrackingStore.getCounter("l6_gems"));
+        Assert.Equal(1, TrackingStore.getCounter("count_gems"));
     }
 
     private class Recorder : IEventLogger

@@ -25,9 +25,9 @@ public class RenderTests : EngineTest
 
     private SpriteCollection ResourceSheet()
     {
-        WritePng("l11/sheet/tall.png", 16, 48);
-        WritePng("l11/sheet/wide.png", 64, 32);
-        return new SpriteCollection("l11/sheet");
+        WritePng("render/sheet/tall.png", 16, 48);
+        WritePng("render/sheet/wide.png", 64, 32);
+        return new SpriteCollection("render/sheet");
     }
 
     private static void Near(Vector3 expected, Vector3 actual)
@@ -54,16 +54,16 @@ public class RenderTests : EngineTest
         Assert.Equal(new Vector2(0.25f, 1.5f), unified.uv[6]);
         Assert.Same(sheet.getSourceTexture(), both.GetComponent<MeshRenderer>().material.mainTexture);
 
-        RegisterBundle("l11b", "{\"l11bsheet\":{\"type\":\"Sprite\",\"sprites\":[\"b1\",\"b2\"]}}");
-        SpriteCollection bundled = new SpriteCollection("l11bsheet", "l11b");
+        RegisterBundle("renderb", "{\"renderbsheet\":{\"type\":\"Sprite\",\"sprites\":[\"b1\",\"b2\"]}}");
+        SpriteCollection bundled = new SpriteCollection("renderbsheet", "renderb");
         Assert.Equal(new[] { "b1", "b2" }, bundled.getSpriteNames());
         Assert.Equal(new Vector2(1, 1), bundled.getAsMesh("b1", Matrix4x4.identity).uv[2]);
         UnityEngine.Object.Destroy(bundled.GetSprite("b1"));
         Sprite rebuilt = bundled.GetSprite("b1");
         Assert.True(rebuilt != null && rebuilt.name == "b1");
         Assert.Equal(new Rect(0, 0, 100, 100), rebuilt.rect);
-        Assert.Empty(new SpriteCollection("l11nosheet", "l11b").getSpriteNames());
-        Assert.Contains("Warning: Missing : l11nosheet", EngineHost.Log);
+        Assert.Empty(new SpriteCollection("rendernosheet", "renderb").getSpriteNames());
+        Assert.Contains("Warning: Missing : rendernosheet", EngineHost.Log);
     }
 
     [Fact]
@@ -96,8 +96,8 @@ public class RenderTests : EngineTest
     public void SpriteFontLaysOutDigitRows()
     {
         string names = string.Join(",", Enumerable.Range(0, 10).SelectMany(i => new[] { "\"score_" + i + "::1\"", "\"level_" + i + "::1\"" }));
-        RegisterBundle("l11font", "{\"font\":{\"type\":\"Sprite\",\"width\":40,\"height\":50,\"sprites\":[" + names + ",\"score_comma::1\"]}}");
-        SpriteFont font = new SpriteFont(new SpriteCollection("font", "l11font"));
+        RegisterBundle("renderfont", "{\"font\":{\"type\":\"Sprite\",\"width\":40,\"height\":50,\"sprites\":[" + names + ",\"score_comma::1\"]}}");
+        SpriteFont font = new SpriteFont(new SpriteCollection("font", "renderfont"));
         Transform parent = new GameObject("score").transform;
 
         font.buildScoreText(parent, 1234);
@@ -142,16 +142,16 @@ public class RenderTests : EngineTest
     [Fact]
     public void SpriteAnimatorBuildsAndPlaysAnimations()
     {
-        WriteResource("l11anim.json", "{\"frames\":[{\"filename\":\"l11run_left_1.png\"},{\"filename\":\"l11run_left_2.png\"},"
-            + "{\"filename\":\"l11death_4.png\"},{\"filename\":\"l11death_5.png\"},{\"filename\":\"l11death_slow_7.png\"}]}");
+        WriteResource("renderanim.json", "{\"frames\":[{\"filename\":\"renderrun_left_1.png\"},{\"filename\":\"renderrun_left_2.png\"},"
+            + "{\"filename\":\"renderdeath_4.png\"},{\"filename\":\"renderdeath_5.png\"},{\"filename\":\"renderdeath_slow_7.png\"}]}");
         SpriteAnimator animator = SpriteAnimator.Instance;
-        animator.buildAnimsFromJson("l11anim");
+        animator.buildAnimsFromJson("renderanim");
 
-        Assert.Equal(new[] { 1, 2 }, animator.Animations["l11run_left"].animFrames);
-        Assert.Equal(new[] { 4, 5 }, animator.Animations["l11death"].animFrames);
-        Assert.Equal(new[] { 7 }, animator.Animations["l11death_slow"].animFrames);
-        Assert.Equal(new[] { 2, 1, 2 }, new[] { 0, 1, 2 }.Select(i => animator.playAnim("l11u1", "l11run_left", 0f)));
-        Assert.Equal(new[] { 5, 5 }, new[] { 0, 1 }.Select(i => animator.playAnim("l11u2", "l11death", 0f)));
-        Assert.Equal(-1, animator.playAnim("l11u3", "l11none", 0f));
+        Assert.Equal(new[] { 1, 2 }, animator.Animations["renderrun_left"].animFrames);
+        Assert.Equal(new[] { 4, 5 }, animator.Animations["renderdeath"].animFrames);
+        Assert.Equal(new[] { 7 }, animator.Animations["renderdeath_slow"].animFrames);
+        Assert.Equal(new[] { 2, 1, 2 }, new[] { 0, 1, 2 }.Select(i => animator.playAnim("renderu1", "renderrun_left", 0f)));
+        Assert.Equal(new[] { 5, 5 }, new[] { 0, 1 }.Select(i => animator.playAnim("renderu2", "renderdeath", 0f)));
+        Assert.Equal(-1, animator.playAnim("renderu3", "rendernone", 0f));
     }
 }
